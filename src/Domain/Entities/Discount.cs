@@ -1,0 +1,9 @@
+using System;
+
+namespace FensaRix.Domain.Entities;
+
+public class Discount
+{
+    public Guid DiscountId { get; set; }
+    public string DiscountName { get; set; }
+}

@@ -1,0 +1,8 @@
+using FensaRix.Domain.Entities.Client;
+
+namespace FensaRix.Domain.Entities.GiftCard;
+
+public interface IGiftCard : IGuestInfoEntity
+{
+
+}

@@ -1,0 +1,11 @@
+using Resto.Front.Api.Data.Orders;
+
+namespace FensaRix.Domain.Entities.Order;
+
+public class PluginDeliveryOrder : PluginOrder
+{
+    public PluginDeliveryOrder(IDeliveryOrder order) : base(order.Id)
+    {
+            
+    }
+}

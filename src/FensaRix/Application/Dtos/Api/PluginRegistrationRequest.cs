@@ -1,0 +1,9 @@
+using System;
+using Newtonsoft.Json;
+using FensaRix.Infrastructure.Base;
+
+namespace FensaRix.Application.Dtos.Api;
+
+public record PluginRegistrationRequest(
+    Guid OrganizationId,
+    string OrganizationName);

@@ -1,0 +1,10 @@
+using System;
+
+namespace FensaRix.Infrastructure.Exceptions;
+
+public class MetricsException : Exception
+{
+    public MetricsException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace FensaRix.Infrastructure.Exceptions;
+
+public class PaymentTypeNotFoundException : Exception
+{
+    public PaymentTypeNotFoundException(string message) : base(message)
+    {
+    }
+}

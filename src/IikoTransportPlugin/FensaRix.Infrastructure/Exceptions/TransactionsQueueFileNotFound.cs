@@ -1,0 +1,5 @@
+using System;
+
+namespace FensaRix.Infrastructure.Exceptions;
+
+public class TransactionsQueueFileNotFound : Exception;
