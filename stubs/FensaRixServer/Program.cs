@@ -1,0 +1,42 @@
+// Stand-in for the FensaRix loyalty server: the program around LoyaltyServer.
+// mono FensaRixServer.exe --port P --data data.json  (runs until standard input closes or Ctrl+C)
+using System;
+using System.Threading;
+
+namespace FensaRixServer;
+
+internal static class Program
+{
+    private static void Main(string[] args)
+    {
+        var port = 5080;
+        var dataPath = "data.json";
+        for (var i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--port")
+                port = int.Parse(args[i + 1]);
+            else if (args[i] == "--data")
+                dataPath = args[i + 1];
+        }
+
+        using var server = new LoyaltyServer(port, dataPath);
+        server.Start();
+        Console.WriteLine($"FensaRix server stand-in listening on {server.Url}");
+
+        var stop = new ManualResetEvent(false);
+        Console.CancelKeyPress += (_, e) =>
+        {
+            e.Cancel = true;
+            stop.Set();
+        };
+        new Thread(() =>
+        {
+            while (Console.ReadLine() != null)
+            {
+            }
+
+            stop.Set();
+        }) { IsBackground = true }.Start();
+        stop.WaitOne();
+    }
+}
