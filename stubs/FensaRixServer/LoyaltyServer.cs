@@ -196,9 +196,10 @@ public class LoyaltyServer : IDisposable
         var depositBalance = (decimal)guest["DepositBalance"];
         var accrual = Round(toPay * (decimal)Rules["BonusAccrualPercent"] / 100);
 
-        var message = $"{guest["FirstName"]}, уровень {guest["LoyaltyLevel"]}: {bonusBalance} бонусов" +
-                      (depositBalance > 0 ? $", депозит {depositBalance}" : "") +
-                      $". За заказ будет начислено {accrual} бонусов.";
+        var level = (string)guest["LoyaltyLevel"];
+        var message = string.IsNullOrEmpty(level)
+            ? $"{guest["FirstName"]}: на балансе {depositBalance:0.##}."
+            : $"{guest["FirstName"]}, уровень {level}: {bonusBalance:0.##} бонусов. За заказ будет начислено {accrual:0.##} бонусов.";
 
         var result = Answer(true, "");
         result["OrderNumber"] = body["OrderNumber"];
