@@ -1,5 +1,5 @@
 // Stand-in for the FensaRix loyalty server: the program around LoyaltyServer.
-// mono FensaRixServer.exe --port P --data data.json  (runs until standard input closes or Ctrl+C)
+// mono FensaRixServer.exe --port P --data data.json  (runs until it is stopped)
 using System;
 using System.Threading;
 
@@ -23,20 +23,6 @@ internal static class Program
         server.Start();
         Console.WriteLine($"FensaRix server stand-in listening on {server.Url}");
 
-        var stop = new ManualResetEvent(false);
-        Console.CancelKeyPress += (_, e) =>
-        {
-            e.Cancel = true;
-            stop.Set();
-        };
-        new Thread(() =>
-        {
-            while (Console.ReadLine() != null)
-            {
-            }
-
-            stop.Set();
-        }) { IsBackground = true }.Start();
-        stop.WaitOne();
+        Thread.Sleep(Timeout.Infinite);
     }
 }
