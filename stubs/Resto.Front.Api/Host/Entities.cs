@@ -147,7 +147,7 @@ namespace Resto.Front.Api.Host
         public DiscountItem[] DiscountItems { get; set; } = new DiscountItem[0];
         public PaymentItem[] PaymentItems { get; set; } = new PaymentItem[0];
         public Guid[] Customers { get; set; } = new Guid[0];
-        public Dictionary<string, string> ExternalData { get; } = new Dictionary<string, string>();
+        public Dictionary<string, string> ExternalData { get; set; } = new Dictionary<string, string>();
 
         public IReadOnlyList<IOrderRootItem> Items => ProductItems;
         public IReadOnlyList<IDiscountItem> Discounts => DiscountItems;

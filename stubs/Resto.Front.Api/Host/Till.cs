@@ -29,6 +29,9 @@ namespace Resto.Front.Api.Host
         // Guards every change of the till's data; never held while plugin code runs.
         private readonly object _sync = new object();
 
+        // Lock it to read the till's lists while the plugin's threads may change them.
+        public object Sync => _sync;
+
         public Till(string workFolder)
         {
             ConfigsFolder = Path.Combine(workFolder, "PluginConfigs", "FensaRix");
@@ -121,6 +124,35 @@ namespace Resto.Front.Api.Host
             }
         }
 
+        // Splits an order by cash registers, one per kitchen: a new order for each kitchen's items, the old one deleted.
+        public Order[] Split(Order order)
+        {
+            lock (_sync)
+            {
+                EnsureOpen(order);
+                var groups = order.ProductItems.Where(x => !x.Deleted).GroupBy(x => x.Product.Kitchen).ToList();
+                if (groups.Count < 2)
+                    return new Order[0];
+                var parts = groups.Select(group =>
+                {
+                    var part = CreateOrder(order.OrderType.OrderServiceType);
+                    part.Customers = order.Customers;
+                    part.ProductItems = group.Select(x => new OrderProductItem(part)
+                    {
+                        Product = x.Product, Amount = x.Amount, Price = x.Price,
+                        Modifiers = x.Modifiers.Select(m => new OrderModifierItem(part)
+                            { Product = m.Product, Amount = m.Amount, Price = m.Price, Deleted = m.Deleted }).ToArray()
+                    }).ToArray();
+                    part.DiscountItems = order.DiscountItems.Select(x => new DiscountItem(part) { DiscountType = x.DiscountType }).ToArray();
+                    if (order is DeliveryOrder delivery)
+                        ((DeliveryOrder)part).Client = delivery.Client;
+                    return part;
+                }).ToArray();
+                order.Status = OrderStatus.Deleted;
+                return parts;
+            }
+        }
+
         public void SetStatus(Order order, OrderStatus status)
         {
             lock (_sync)
@@ -169,7 +201,7 @@ namespace Resto.Front.Api.Host
             Check(credentials);
             var target = Resolve(order);
             lock (_sync)
-                target.ExternalData[key] = value;
+                target.ExternalData = new Dictionary<string, string>(target.ExternalData) { [key] = value };
         }
 
         public string TryGetOrderExternalDataByKey(IOrder order, string key)
@@ -184,7 +216,7 @@ namespace Resto.Front.Api.Host
             Check(credentials);
             var target = Resolve(order);
             lock (_sync)
-                target.ExternalData.Remove(key);
+                target.ExternalData = target.ExternalData.Where(x => x.Key != key).ToDictionary(x => x.Key, x => x.Value);
         }
 
         public IReadOnlyList<IDiscountType> GetDiscountTypes()
