@@ -139,7 +139,18 @@ namespace FrontHost
 
         private void StartPlugin()
         {
-            var type = _plugin.GetTypes().FirstOrDefault(x => typeof(IFrontPlugin).IsAssignableFrom(x) && !x.IsAbstract && x.IsClass);
+            Type[] types;
+            try
+            {
+                types = _plugin.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                // Types that need what this machine lacks (WPF) do not load; the plugin class does.
+                types = e.Types.Where(x => x != null).ToArray();
+            }
+
+            var type = types.FirstOrDefault(x => typeof(IFrontPlugin).IsAssignableFrom(x) && !x.IsAbstract && x.IsClass);
             if (type == null)
             {
                 Print($"error: no {nameof(IFrontPlugin)} class in {_plugin.GetName().Name}");
@@ -295,15 +306,15 @@ namespace FrontHost
                     ShowOrder(order);
                     break;
                 case "payscreen":
-                    order = FindOrder(Arg(1));
+                    order = OpenOrder(Arg(1));
                     Raise("NavigatingToPaymentScreen", () => Till.Notifications.NavigatingToPaymentScreen.Raise((order, null, Till, _view)));
                     ShowOrder(order);
                     break;
                 case "pay":
-                    Pay(FindOrder(Arg(1)), Arg(2), args.Count > 3 ? Number(args[3]) : (decimal?)null);
+                    Pay(OpenOrder(Arg(1)), Arg(2), args.Count > 3 ? Number(args[3]) : (decimal?)null);
                     break;
                 case "bill":
-                    Bill(FindOrder(Arg(1)));
+                    Bill(OpenOrder(Arg(1)));
                     break;
                 case "bill-cancel":
                     order = FindOrder(Arg(1));
@@ -314,7 +325,7 @@ namespace FrontHost
                     Raise("OrderBillCancelled", () => Till.Notifications.OrderBillCancelled.Raise((order, Cashier)));
                     break;
                 case "close":
-                    Close(FindOrder(Arg(1)));
+                    Close(OpenOrder(Arg(1)));
                     break;
                 case "refund":
                     Refund(ClosedOrder(Arg(1)));
@@ -377,6 +388,14 @@ namespace FrontHost
         {
             lock (Till.Sync)
                 return Till.ChequeTaskProcessors.ToList();
+        }
+
+        private Order OpenOrder(string number)
+        {
+            var order = FindOrder(number);
+            return order.Status == OrderStatus.New || order.Status == OrderStatus.Bill
+                ? order
+                : throw new InvalidOperationException($"order #{order.Number} is {order.Status}");
         }
 
         private Order ClosedOrder(string number)
@@ -448,8 +467,6 @@ namespace FrontHost
 
         private void Bill(Order order)
         {
-            if (order.Status != OrderStatus.New && order.Status != OrderStatus.Bill)
-                throw new InvalidOperationException($"order #{order.Number} is {order.Status}");
             Raise("BeforeOrderBill", () => Till.Notifications.BeforeOrderBill.Raise((order, Cashier, Till, _view)));
             Till.SetStatus(order, OrderStatus.Bill);
 
@@ -466,8 +483,6 @@ namespace FrontHost
 
         private void Close(Order order)
         {
-            if (order.Status != OrderStatus.New && order.Status != OrderStatus.Bill)
-                throw new InvalidOperationException($"order #{order.Number} is {order.Status}");
             if (!Raise("BeforeDoCheque", () => Till.Notifications.BeforeDoCheque.Raise((order, Till, _view))))
             {
                 Print($"order #{order.Number}: closing cancelled");

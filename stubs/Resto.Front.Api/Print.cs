@@ -185,6 +185,7 @@ namespace Resto.Framework.Common.Print.Tags.Xml
                 : align == AlignAttr.Center ? text.PadLeft((width + text.Length) / 2)
                 : text;
 
+            // Long text breaks at spaces; a word longer than the line breaks where the line ends.
             IEnumerable<string> Wrap(string text)
             {
                 foreach (var part in text.Replace("\r", "").TrimEnd('\n').Split('\n'))
@@ -192,8 +193,11 @@ namespace Resto.Framework.Common.Print.Tags.Xml
                     var rest = part;
                     while (rest.Length > width)
                     {
-                        yield return rest.Substring(0, width);
-                        rest = rest.Substring(width);
+                        var cut = rest.LastIndexOf(' ', width);
+                        if (cut <= 0)
+                            cut = width;
+                        yield return rest.Substring(0, cut).TrimEnd();
+                        rest = rest.Substring(cut).TrimStart();
                     }
 
                     yield return rest;
