@@ -164,7 +164,7 @@ namespace FrontHost
             }
             catch (Exception e)
             {
-                Print($"error: plugin {type.FullName} failed to start: {Describe(e)}");
+                Print($"error: plugin {type.FullName} failed to start: {(e as TargetInvocationException)?.InnerException ?? e}");
                 return;
             }
 

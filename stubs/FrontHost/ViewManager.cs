@@ -1,9 +1,7 @@
 // Stand-in for iikoFront's screens (Resto.Front.Api.UI.IViewManager): dialogs are printed and answered on
 // the host's next input line, popups and progress messages are printed.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using Resto.Front.Api.Data.View;
 using Resto.Front.Api.UI;
 
