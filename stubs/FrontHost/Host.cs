@@ -523,7 +523,7 @@ namespace FrontHost
 
         private void Refund(Order order)
         {
-            Raise("ScreenChanged", () => Till.Notifications.ScreenChanged.Raise(new ClosedOrderScreen(order)));
+            Raise("ScreenChanged", () => Till.Notifications.ScreenChanged.Raise(new ClosedOrderScreen()));
             foreach (var processor in ChequeTaskProcessors())
             {
                 if (!Raise("BeforeDoCheckAction",

@@ -161,7 +161,6 @@ namespace Resto.Front.Api.Data.Organization.Sections
 {
     public interface IRestaurantSection
     {
-        Guid Id { get; }
         string Name { get; }
     }
 }

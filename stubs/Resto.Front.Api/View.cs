@@ -88,7 +88,6 @@ namespace Resto.Front.Api.Data.Screens
 
     public interface IClosedOrderScreen : IScreen
     {
-        IOrder Order { get; }
     }
 }
 

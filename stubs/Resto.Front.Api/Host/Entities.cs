@@ -238,7 +238,5 @@ namespace Resto.Front.Api.Host
 
     public class ClosedOrderScreen : IClosedOrderScreen
     {
-        public ClosedOrderScreen(IOrder order) => Order = order;
-        public IOrder Order { get; }
     }
 }
