@@ -80,6 +80,9 @@ namespace FrontHost
                 Kitchen = data.Kitchens.Single(k => k.Name == x.Kitchen),
                 Category = data.Categories.SingleOrDefault(c => c.Name == x.Category)
             }));
+            foreach (var product in data.Products.Where(x => x.Modifiers != null))
+                Till.Products.Single(x => x.Id == product.Id).Modifiers
+                    .AddRange(product.Modifiers.Select(number => Till.Products.Single(x => x.Number == number)));
             Till.PaymentTypes.AddRange(data.PaymentTypes);
             Till.DiscountTypes.AddRange(data.DiscountTypes);
             Till.Users.AddRange(data.Users);
@@ -624,6 +627,7 @@ namespace FrontHost
             public ProductType Type { get; set; }
             public string Kitchen { get; set; }
             public string Category { get; set; }
+            public List<string> Modifiers { get; set; }
         }
 
         private class DiscountCardData

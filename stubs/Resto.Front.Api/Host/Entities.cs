@@ -65,6 +65,9 @@ namespace Resto.Front.Api.Host
         IProductCategory IProduct.Category => Category;
         public decimal Price { get; set; }
         public RestaurantSection Kitchen { get; set; }
+
+        // The modifiers an item of this product takes.
+        public List<Product> Modifiers { get; } = new List<Product>();
     }
 
     public class PaymentType : IPaymentType

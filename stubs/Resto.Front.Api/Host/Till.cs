@@ -101,7 +101,7 @@ namespace Resto.Front.Api.Host
                        ?? throw new EntityNotFoundException($"Order #{number} not found");
         }
 
-        // A modifier product goes onto the last item whose kitchen cooks it; any other product is a new item.
+        // A modifier goes onto the last item whose product takes it; any other product is a new item.
         public void AddProduct(Order order, Product product, decimal amount)
         {
             lock (_sync)
@@ -109,8 +109,8 @@ namespace Resto.Front.Api.Host
                 EnsureOpen(order);
                 if (product.Type == ProductType.Modifier)
                 {
-                    var item = order.ProductItems.LastOrDefault(x => !x.Deleted)
-                               ?? throw new InvalidOperationException("A modifier needs an item to go onto");
+                    var item = order.ProductItems.LastOrDefault(x => !x.Deleted && x.Product.Modifiers.Contains(product))
+                               ?? throw new InvalidOperationException($"No item on order #{order.Number} takes the modifier '{product.Name}'");
                     item.Modifiers = item.Modifiers
                         .Append(new OrderModifierItem(order) { Product = product, Amount = amount, Price = product.Price })
                         .ToArray();
