@@ -72,8 +72,10 @@ namespace Resto.Front.Api.Host
         // Messages the plugin showed, as the till printed them.
         public List<string> Messages { get; } = new List<string>();
 
-        // Where the till prints what it shows; the reason passed to PluginContext.Shutdown.
+        // Where the till prints what it shows.
         public Action<string> Output { get; set; } = _ => { };
+
+        // Called with the reason the plugin passed to PluginContext.Shutdown.
         public Action<string> OnShutdown { get; set; }
 
         public string GetConfigsDirectoryPath() => ConfigsFolder;
