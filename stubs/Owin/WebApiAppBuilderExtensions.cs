@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.AspNet.WebApi.Owin: UseWebApi hands each OWIN request to the real System.Web.Http
 // HttpServer through an HttpMessageInvoker and copies its answer back to the OWIN response.
-using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -33,13 +32,8 @@ public static class WebApiAppBuilderExtensions
             using var request = new HttpRequestMessage(new HttpMethod(context.Request.Method), context.Request.Uri);
             request.Content = new StreamContent(context.Request.Body);
             foreach (var header in context.Request.Headers)
-            {
-                // the body may have been replaced by a middleware, so its length is the content's own
-                if (header.Key.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
-                    continue;
                 if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))
                     request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-            }
 
             try
             {

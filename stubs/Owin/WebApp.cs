@@ -96,7 +96,8 @@ public static class WebApp
         private static void Send(IOwinResponse owinResponse, HttpListenerResponse response)
         {
             response.StatusCode = owinResponse.StatusCode;
-            response.StatusDescription = owinResponse.ReasonPhrase ?? ((HttpStatusCode)owinResponse.StatusCode).ToString();
+            if (owinResponse.ReasonPhrase != null)
+                response.StatusDescription = owinResponse.ReasonPhrase;
             foreach (var header in owinResponse.Headers)
             {
                 if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
