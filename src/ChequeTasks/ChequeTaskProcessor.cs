@@ -6,7 +6,7 @@ using FensaRix.Infrastructure.Exceptions;
 using FensaRix.Infrastructure.Extensions;
 using FensaRix.Infrastructure.FrontNotifications;
 using FensaRix.Infrastructure.Logging;
-using FensaRix.Infrastructure.Repositories;
+using RefundCanBeSentRepository = FensaRix.Infrastructure.Repositories.RefundCanBeSentRepository;
 using FensaRix.Infrastructure.Services.Attributes;
 using FensaRix.Resources;
 using Resto.Front.Api;

@@ -8,13 +8,9 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Nancy;
 using Nancy.Responses;
-using FensaRix.Application.Extensions;
 using FensaRix.Infrastructure.Base;
 using FensaRix.Infrastructure.Configurations;
-using FensaRix.Infrastructure.InnerServices;
 using FensaRix.Infrastructure.Logging;
-using FensaRix.Infrastructure.FensaRixApi.Clients;
-using FensaRix.Infrastructure.FensaRixApi.Common;
 using Resto.Front.Api;
 
 namespace FensaRix.SelfHosting.WebAdmin

@@ -3,9 +3,9 @@ using FensaRix.Application.Dtos;
 
 namespace FensaRix.Domain.Entities;
 
-public record FileRequest: Request
+public record FileRequest(string ApiRoute, FileDto FileDto) : Request(ApiRoute, HttpMethod.Post)
 {
-    public FileDto FileDto { get; init; }
+    public FileDto FileDto { get; init; } = FileDto;
 
     public override HttpRequestMessage GetHttpRequestMessage()
     {

@@ -1,7 +1,6 @@
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
-using FensaRix.Domain.Entities.Discount;
 
 namespace FensaRix.Domain.Entities.PaymentItems;
 

@@ -21,7 +21,6 @@ namespace FensaRix.Infrastructure.Services.InternetConnection
         private readonly ILogger<InternetConnectionService> _logger;
 
         private const int _pingTimeout = 1000;
-        private const string _pingAddress = "1.1.1.1";
 
         public InternetConnectionService(IOptionsMonitor<Configuration> configurationMonitor)
         {
@@ -43,7 +42,7 @@ namespace FensaRix.Infrastructure.Services.InternetConnection
             using Ping ping = new Ping();
             try
             {
-                var responseStatus = await ping.SendPingAsync(_pingAddress, _pingTimeout);
+                var responseStatus = await ping.SendPingAsync(_configurationMonitor.CurrentValue.InternetCheckAddress, _pingTimeout);
                 var internetAvailable = responseStatus.Status == IPStatus.Success;
                 ValidatePingResponse(internetAvailable);
 

@@ -5,6 +5,6 @@ namespace FensaRix.Infrastructure.Logging
 {
     internal static class LogDirectory
     {
-        internal static string GetPath() => Path.GetFullPath(Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), "..\\..\\","Logs"));
+        internal static string GetPath() => Path.GetFullPath(Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), "..", "..","Logs"));
     }
 }

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using LiteDB;
 using FensaRix.Infrastructure.Models.PluginOrder;
-using FensaRix.Infrastructure.Repositories;
+using CashChequeCacheRepository = FensaRix.Infrastructure.Repositories.CashChequeCacheRepository;
 using FensaRix.Infrastructure.Services.Attributes;
 using Resto.Front.Api;
 

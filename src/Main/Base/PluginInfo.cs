@@ -18,7 +18,7 @@ namespace FensaRix.Infrastructure.Base
         
         public static Version FrontVersion => _iikoVersion ??= new Version(Process
             .GetCurrentProcess()
-            .MainModule.FileVersionInfo.FileVersion);
+            .MainModule.FileVersionInfo.FileVersion ?? Assembly.GetEntryAssembly().GetName().Version.ToString());
 
         public static string ConfigFilePath => Path.Combine(
             Resto.Front.Api.PluginContext.Integration.
@@ -36,7 +36,7 @@ namespace FensaRix.Infrastructure.Base
         public static string LogsDirectory => Path.GetFullPath(
             Path.Combine(
                 Resto.Front.Api.PluginContext.Integration.GetConfigsDirectoryPath(),
-                "..\\..\\",
+                "..", "..",
                 "Logs"));
     }
 }

@@ -10,7 +10,6 @@ using FensaRix.Domain.Services.Orders;
 using FensaRix.Infrastructure.Configurations;
 using FensaRix.Infrastructure.PaymentProcessors.Helpers;
 using FensaRix.Infrastructure.Repositories.FensaRixRepository;
-using FensaRix.Infrastructure.Return;
 using FensaRix.Infrastructure.Services.Attributes;
 using FensaRix.Infrastructure.Services.LoyaltyActionsWindow;
 using FensaRix.Infrastructure.Services.ScopedServiceFactory;
@@ -245,9 +244,9 @@ namespace FensaRix.Infrastructure.PaymentProcessors
             {
                 var iikoOrderType = pluginOrder.GetFrontOrder().OrderType;
                 var isDeliveryOrder = iikoOrderType != null && (iikoOrderType.OrderServiceType ==
-                                                                OrderServiceType.DeliveryByCourier ||
+                                                                OrderServiceTypes.DeliveryByCourier ||
                                                                 iikoOrderType.OrderServiceType ==
-                                                                OrderServiceType.DeliveryByClient);
+                                                                OrderServiceTypes.DeliveryByClient);
 
                 decimal sumLeftToPay;
                 if (isDeliveryOrder)

@@ -9,7 +9,6 @@ using FensaRix.Infrastructure.Base;
 using FensaRix.Infrastructure.Configurations;
 using FensaRix.Infrastructure.Extensions;
 using FensaRix.Infrastructure.Logging;
-using FensaRix.Infrastructure.Security;
 using FensaRix.Infrastructure.UI.Inputs;
 using FensaRix.Resources;
 using Resto.Front.Api;

@@ -1,9 +1,7 @@
 using FensaRix.Domain.Entities.PaymentItems;
-using FensaRix.Infrastructure.Models;
 using FensaRix.Infrastructure.Models.GiftCard;
 using Newtonsoft.Json;
 using FensaRix.Domain.Entities.Client;
-using FensaRix.Infrastructure.Models.Rest;
 using Resto.Front.Api.Data.Orders;
 
 namespace FensaRix.Domain.Entities.GiftCard;

@@ -4,5 +4,7 @@ namespace FensaRix.Domain.Entities.GiftCard;
 
 public interface IGiftCard : IGuestInfoEntity
 {
-
+    string FirstName { get; }
+    string LastName { get; }
+    Wallet Wallet { get; }
 }

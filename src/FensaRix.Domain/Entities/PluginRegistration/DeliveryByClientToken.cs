@@ -12,10 +12,10 @@ using Resto.Front.Api.Data.Organization;
 namespace FensaRix.Domain.Entities.PluginRegistration;
 
 /// <inheritdoc />
-public class DeliveryByClientToken : PluginToken
+public class DeliveryByClientToken(IOperationService operationService, IOptionsMonitor<Configuration> configuration) : PluginToken(operationService.GetHostTerminalsGroup())
 {
-    private IOperationService _operationService;
-    private IOptionsMonitor<Configuration> _configuration;
+    private IOperationService _operationService = operationService;
+    private IOptionsMonitor<Configuration> _configuration = configuration;
 
     protected override ILogger Logger => LogHost.GetLogger<DeliveryByClientToken>();
 

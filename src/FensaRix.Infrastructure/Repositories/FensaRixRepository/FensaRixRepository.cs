@@ -11,7 +11,7 @@ using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
 using FensaRix.Application.Api.FensaRixApi;
 using FensaRix.Application.Api.FensaRixApi.FensaRixOperations;
-using FensaRix.Application.Api.FensaRixApi.FensaRixOperations.GetGuestInfo;
+using Request = FensaRix.Application.Api.FensaRixApi.FensaRixOperations.GetGuestInfo.Request;
 using FensaRix.Application.Dtos.Api;
 using FensaRix.Domain.Entities;
 using FensaRix.Domain.Entities.Client;

@@ -2,7 +2,6 @@ using FensaRix.Domain.Entities.Client;
 using Microsoft.Extensions.Logging;
 using FensaRix.Domain.Entities.Order;
 using FensaRix.Domain.Enums;
-using FensaRix.Domain.Extensions;
 using FensaRix.Infrastructure.Base;
 using FensaRix.Infrastructure.Extensions;
 using FensaRix.Infrastructure.Logging;
@@ -42,7 +41,7 @@ namespace FensaRix.Infrastructure.Services.PaymentItems
                 return false;
             }
            
-            var lastOrdersSum = _loyaltyDataRepository.GetLoyaltyDataForOrder(pluginOrder.GetFrontOrder(), operationService).LastOrderAmounts;
+            var lastOrdersSum = _loyaltyDataRepository.GetLoyaltyDataForOrder(pluginOrder.GetFrontOrder(), operationService).bonuses;
             var discountSum = _paymentItemsRepository.DeleteDiscount(pluginOrder, discountId, operationService);
             
             //Get client limit to exclude order canceling after payment addition.
@@ -67,7 +66,7 @@ namespace FensaRix.Infrastructure.Services.PaymentItems
             _logger.LogInformation($"Discount amount {client.Loyalty.DiscountSum}");
             
             var discountSum = client.Loyalty.DiscountSum;
-            var netOrderSumBefore = discountSum + _loyaltyDataRepository.GetLoyaltyDataForOrder(pluginOrder.GetFrontOrder(), operationService).LastOrderAmounts;
+            var netOrderSumBefore = discountSum + _loyaltyDataRepository.GetLoyaltyDataForOrder(pluginOrder.GetFrontOrder(), operationService).bonuses;
             _paymentItemsRepository.AddFensaRixPayment(pluginOrder, discountSum, discountSum, netOrderSumBefore, operationService);
             operationService.AddNotificationMessage($"{string.Format(Translate.DiscountAppliedForGuest, client.FullName)} {client.Loyalty.DiscountSum.GetSumWithCurrencySymbol()}.", PluginInfo.Name);
         }

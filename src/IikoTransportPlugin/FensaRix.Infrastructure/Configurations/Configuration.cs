@@ -66,6 +66,9 @@ public class Configuration
     [NameInLog("Gift Dishes SKUs")]
     public List<string> GiftDishesSKUs { get; set; } = new();
 
+    [NameInLog("Internet Check Address")]
+    public string InternetCheckAddress { get; set; } = "1.1.1.1";
+
     [JsonIgnore]
     public static readonly JsonSerializerOptions SerializerOptions = new()
     {

@@ -7,9 +7,9 @@ using Resto.Front.Api.Data.Orders;
 
 namespace FensaRix.Domain.Entities.ExternalData;
 
-public class PaymentSumByOrganization : AbstractExternalData<decimal?>
+public class PaymentSumByOrganization(IOrder order) : AbstractExternalData<decimal?>(order.Id)
 {
-    private IOrder _order;
+    private IOrder _order = order;
     protected override string Key => "fensaRix.guestBillBonus_";
 
     public decimal? Get(out string currentOrganizationName)

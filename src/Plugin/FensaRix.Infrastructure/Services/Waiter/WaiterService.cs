@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using FensaRix.Application.Api.FensaRixApi.FensaRixOperations.GetGuestInfo;
+using Request = FensaRix.Application.Api.FensaRixApi.FensaRixOperations.GetGuestInfo.Request;
 using FensaRix.Domain.Entities;
 using FensaRix.Domain.Entities.Client;
 using FensaRix.Domain.Entities.ExternalData;

@@ -1,5 +1,4 @@
 using FensaRix.Domain.Entities.Order;
-using FensaRix.Domain.Repositories;
 using FensaRix.Infrastructure.Configurations;
 using FensaRix.Infrastructure.Repositories.ErrorRepository;
 using FensaRix.Infrastructure.Services.Attributes;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
+using FensaRix.Application.Dtos.Api;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using FensaRix.Domain.Entities;

@@ -1,0 +1,8 @@
+namespace FensaRix.Infrastructure.Services.ScopedServiceFactory
+{
+    public interface IScopedServiceFactory
+    {
+        TService UpdateScopeAndGetScopedService<TService>();
+        TService GetScopedService<TService>();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace FensaRix.Application.Api.Exceptions.NetworkExceptions;
+
+public class HttpTimeoutException : Exception, INetworkException
+{
+    public HttpTimeoutException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace FensaRix.Application.Dtos.JsonTransaction;
+
+public enum ErrorType
+{
+    NetworkException,
+    Unknown
+}

@@ -1,0 +1,7 @@
+namespace FensaRix.Domain.Enums;
+
+public enum DiscountResponseStatus
+{
+    Success,
+    Error
+}

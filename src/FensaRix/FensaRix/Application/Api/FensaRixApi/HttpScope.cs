@@ -1,0 +1,8 @@
+namespace FensaRix.Application.Api.FensaRixApi
+{
+    public enum HttpScope
+    {
+        Request,
+        Response
+    }
+}

@@ -1,0 +1,7 @@
+namespace FensaRix.Domain.Services.ProcessorsRegistration
+{
+    public interface IProcessorsRegistrationService
+    {
+        void RegisterProcessors();
+    }
+}

@@ -1,0 +1,5 @@
+namespace FensaRix.SelfHosting.WebApi.Dtos.Responses;
+
+public record PaymentLimits(
+    decimal maxPayment,
+    decimal maxPaymentWithCertificate);

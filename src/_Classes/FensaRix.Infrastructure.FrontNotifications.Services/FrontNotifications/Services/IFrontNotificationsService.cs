@@ -1,0 +1,7 @@
+namespace FensaRix.Infrastructure.FrontNotifications.Services
+{
+    public interface IFrontNotificationsService
+    {
+        void RegisterNotificationSubscriptions();
+    }
+}

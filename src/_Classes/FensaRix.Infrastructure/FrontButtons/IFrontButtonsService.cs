@@ -1,0 +1,7 @@
+namespace FensaRix.Infrastructure.FrontButtons
+{
+    public interface IFrontButtonsService
+    {
+        void CreatePluginsMenuButtons();
+    }
+}
