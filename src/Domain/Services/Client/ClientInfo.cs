@@ -34,7 +34,7 @@ public class ClientInfo : IClientInfo
 
 public static class ClientInfoAdapter
 {
-    public static IClientInfo Convert(GuestInfo guestInfo)
+    public static IClientInfo Convert(this GuestInfo guestInfo)
     {
         return new ClientInfo(
             firstName: guestInfo.FirstName,
