@@ -67,7 +67,7 @@ namespace FensaRix.Infrastructure.Logging
                     Microsoft.Extensions.Logging.LogLevel.Information  => BreadcrumbLevel.Info,
                     Microsoft.Extensions.Logging.LogLevel.Error => BreadcrumbLevel.Error,
                     Microsoft.Extensions.Logging.LogLevel.Warning => BreadcrumbLevel.Warning,
-                    Microsoft.Extensions.Logging.LogLevel.Critical => BreadcrumbLevel.Critical,
+                    Microsoft.Extensions.Logging.LogLevel.Critical => BreadcrumbLevel.Fatal,
                     _ => BreadcrumbLevel.Debug,
                 });
             }
