@@ -2,16 +2,11 @@ namespace FensaRix.Domain.Enums;
 
 public enum DiscountType
 {
-    /// <summary>
-    /// Discount counted by FensaRix (no front discount type): paid as bonuses
-    /// </summary>
     BonusDiscount,
-
-    /// <summary>
-    /// Discount applied in the front by its discount type
-    /// </summary>
     LoyaltyDiscount,
 
+    // Loyalty.Update sets BonusDiscount (no front discount type: the discount is paid as bonuses)
+    // or LoyaltyDiscount (a front discount type); its readers ask External / Internal.
     External = BonusDiscount,
     Internal = LoyaltyDiscount
 }
