@@ -1,3 +1,4 @@
+using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using FensaRix.Infrastructure.Services.Attributes;
@@ -86,8 +87,40 @@ namespace FensaRix.Infrastructure.Services.Extensions
         }
 
 
+        public static IServiceCollection AddMediatRHandlers(this IServiceCollection services)
+        {
+            foreach (var type in EnumerateTypes(type => type.IsClass && !type.IsAbstract))
+            {
+                foreach (var handlerType in type.ImplementedInterfaces.Where(IsMediatRHandler))
+                {
+                    services.AddTransient(handlerType, type.AsType());
+                }
+            }
+
+            return services;
+        }
+
+        /// <summary>
+        /// Types of the assembly that can be loaded: where WPF is missing the window's types can't
+        /// </summary>
+        public static IEnumerable<TypeInfo> GetLoadableTypes(this Assembly assembly)
+        {
+            try
+            {
+                return assembly.DefinedTypes.ToList();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(x => x != null).Select(x => x.GetTypeInfo()).ToList();
+            }
+        }
+
         private static IEnumerable<TypeInfo> EnumerateTypes(Func<TypeInfo, bool> predicate)
-            => Assembly.GetExecutingAssembly().DefinedTypes.Where(predicate);
+            => Assembly.GetExecutingAssembly().GetLoadableTypes().Where(predicate);
+
+        private static bool IsMediatRHandler(Type type) => type.IsGenericType &&
+            (type.GetGenericTypeDefinition() == typeof(IRequestHandler<,>) ||
+             type.GetGenericTypeDefinition() == typeof(INotificationHandler<>));
 
         private static bool IsGenericInterfaceFrom(this Type serviceType, Type implementationType) =>
             implementationType.GetInterfaces()

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using FensaRix.Infrastructure.Services.Attributes;
+using FensaRix.Infrastructure.Services.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +34,7 @@ namespace FensaRix.Infrastructure.FrontNotifications.Services
 
         private static IEnumerable<TypeInfo> GetTypes()
         {
-            return Assembly.GetExecutingAssembly().DefinedTypes;
+            return Assembly.GetExecutingAssembly().GetLoadableTypes();
         }
 
         private void EnsureSubscriptionsIsEmpty()
