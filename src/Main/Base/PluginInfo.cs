@@ -18,7 +18,7 @@ namespace FensaRix.Infrastructure.Base
         
         public static Version FrontVersion => _iikoVersion ??= new Version(Process
             .GetCurrentProcess()
-            .MainModule.FileVersionInfo.FileVersion ?? Assembly.GetEntryAssembly().GetName().Version.ToString());
+            .MainModule.FileVersionInfo.FileVersion ?? "0.0");
 
         public static string ConfigFilePath => Path.Combine(
             Resto.Front.Api.PluginContext.Integration.

@@ -351,6 +351,8 @@ namespace Resto.Front.Api.Host
                 PaymentSystems.Add(paymentProcessor.PaymentSystemKey, paymentProcessor);
             }
 
+            Output($"payment system '{paymentProcessor.PaymentSystemKey}' registered");
+
             return new Disposable(() =>
             {
                 lock (_sync)
@@ -362,6 +364,7 @@ namespace Resto.Front.Api.Host
         {
             lock (_sync)
                 ChequeTaskProcessors.Add(chequeTaskProcessor);
+            Output("cheque-task processor registered");
             return new Disposable(() =>
             {
                 lock (_sync)
@@ -539,6 +542,7 @@ namespace Resto.Front.Api.Host
             var button = (caption, onClick);
             lock (_sync)
                 Buttons.Add(button);
+            Output($"button {Buttons.IndexOf(button)} '{caption}' added");
             return new Disposable(() =>
             {
                 lock (_sync)
