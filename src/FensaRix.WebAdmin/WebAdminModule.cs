@@ -122,6 +122,7 @@ namespace FensaRix.SelfHosting.WebAdmin
 
             configuration.Organizations = _configuration.CurrentValue.Organizations;
             configuration.GiftDishesSKUs = _configuration.CurrentValue.GiftDishesSKUs;
+            configuration.InternetCheckAddress = _configuration.CurrentValue.InternetCheckAddress;
 
             return configuration;
         }
