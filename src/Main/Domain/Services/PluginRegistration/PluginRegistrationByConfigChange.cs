@@ -1,9 +1,8 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Primitives;
+using Microsoft.Extensions.Options;
 using FensaRix.Infrastructure.Configurations;
 using FensaRix.Infrastructure.Logging;
 
@@ -12,7 +11,7 @@ namespace FensaRix.Domain.Services.PluginRegistration
     public class PluginRegistrationByConfigChange : IHostedService
     {
         private IPluginRegistrationService _registrationService;
-        private IConfiguration _configuration;
+        private IOptionsMonitor<Configuration> _configuration;
         private readonly ILogger<PluginRegistrationByConfigChange> _logger;
         private string _token;
         private string _pickupToken;
@@ -20,7 +19,7 @@ namespace FensaRix.Domain.Services.PluginRegistration
 
         public PluginRegistrationByConfigChange(
             IPluginRegistrationService registrationService, 
-            IConfiguration configuration)
+            IOptionsMonitor<Configuration> configuration)
         {
             _registrationService = registrationService;
             _configuration = configuration;
@@ -29,17 +28,14 @@ namespace FensaRix.Domain.Services.PluginRegistration
 
         public Task StartAsync(CancellationToken cancellationToken)
         {
-            var config = _configuration.Get<Configuration>();
-            SaveCurrentTokens(config);
+            SaveCurrentTokens(_configuration.CurrentValue);
             
-            ChangeToken.OnChange(_configuration.GetReloadToken, OnConfigurationChange);
+            _configuration.OnChange(OnConfigurationChange);
             return Task.CompletedTask;
         }
 
-        private void OnConfigurationChange()
+        private void OnConfigurationChange(Configuration config)
         {
-            var config = _configuration.Get<Configuration>();
-            
             if (AnyTokenChanged(config))
             {
                 ReregisterTokens(config);
