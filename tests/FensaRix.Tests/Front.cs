@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using FensaRixServer;
 using FrontHost;
 using Newtonsoft.Json.Linq;
@@ -34,6 +37,10 @@ public sealed class Front : IDisposable
         Host = new Host(Path.Combine(Data, "front.json"), Folder, typeof(FensaRixPlugin).Assembly);
     }
 
+    private readonly Input _input = new Input();
+
+    private Task<string> _running;
+
     public string Folder { get; }
 
     public string ConfigsFolder => Path.Combine(Folder, "PluginConfigs", "FensaRix");
@@ -56,6 +63,28 @@ public sealed class Front : IDisposable
         return output.ToString();
     }
 
+    /// <summary>Starts the plugin and keeps FrontHost running on another thread until Quit; Type feeds it commands.</summary>
+    public void Start()
+    {
+        var output = new StringWriter();
+        _running = Task.Run(() =>
+        {
+            Host.Run(_input, output);
+            return output.ToString();
+        });
+        _input.Type(new string[0]);
+    }
+
+    /// <summary>Types the commands into the running FrontHost; returns when it asks for the next line.</summary>
+    public void Type(params string[] lines) => _input.Type(lines);
+
+    /// <summary>Quits the running FrontHost; returns what it printed.</summary>
+    public string Quit()
+    {
+        _input.Type(new[] { "quit" }, false);
+        return _running.Result;
+    }
+
     public void Dispose()
     {
         Server.Dispose();
@@ -75,5 +104,41 @@ public sealed class Front : IDisposable
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
+    }
+
+    // FrontHost's input while it runs: a read waits for a typed line; typing waits until FrontHost asks again.
+    private sealed class Input : TextReader
+    {
+        private readonly Queue<string> _lines = new Queue<string>();
+        private bool _asking;
+
+        public override string ReadLine()
+        {
+            lock (_lines)
+            {
+                while (_lines.Count == 0)
+                {
+                    _asking = true;
+                    Monitor.PulseAll(_lines);
+                    Monitor.Wait(_lines);
+                }
+
+                return _lines.Dequeue();
+            }
+        }
+
+        public void Type(IEnumerable<string> lines, bool wait = true)
+        {
+            lock (_lines)
+            {
+                _asking = false;
+                foreach (var line in lines)
+                    _lines.Enqueue(line);
+                Monitor.PulseAll(_lines);
+                while (wait && !_asking)
+                    if (!Monitor.Wait(_lines, TimeSpan.FromMinutes(1)))
+                        throw new TimeoutException("FrontHost did not ask for the next line");
+            }
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace FensaRix.Tests;
@@ -19,5 +21,14 @@ public class JobTests
         Assert.Contains("button 1 ", output);
         Assert.Contains("plugin disposed", output);
         Assert.Equal(3, front.Server.State["Registrations"].Count());
+        Assert.Equal(3, front.Server.State["Discounts"]["Discounts"].Count());
+        Assert.Equal(8, front.Server.State["Products"]["Products"].Count());
+        Assert.Contains(front.Host.Till.Clients, x => x.CardNumber == "2001");
+        foreach (var port in new[] { 8110, 8115 })
+        {
+            var listener = new TcpListener(IPAddress.Any, port);
+            listener.Start();
+            listener.Stop();
+        }
     }
 }
