@@ -22,6 +22,10 @@ public sealed class Front : IDisposable
 {
     private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
 
+    private readonly Input _input = new Input();
+
+    private Task<string> _running;
+
     public Front(Action<JObject> configure = null)
     {
         Folder = Path.Combine(Path.GetTempPath(), "fensarix-" + Guid.NewGuid().ToString("N"));
@@ -36,10 +40,6 @@ public sealed class Front : IDisposable
 
         Host = new Host(Path.Combine(Data, "front.json"), Folder, typeof(FensaRixPlugin).Assembly);
     }
-
-    private readonly Input _input = new Input();
-
-    private Task<string> _running;
 
     public string Folder { get; }
 
@@ -87,6 +87,8 @@ public sealed class Front : IDisposable
 
     public void Dispose()
     {
+        if (_running?.IsCompleted == false)
+            Quit();
         Server.Dispose();
         try
         {
