@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using FensaRixServer;
 using FrontHost;
 using Newtonsoft.Json.Linq;
@@ -56,6 +58,9 @@ public sealed class Front : IDisposable
         return output.ToString();
     }
 
+    /// <summary>Starts the plugin and leaves it up, FrontHost waiting for input, until the result is disposed (quit).</summary>
+    public IDisposable Up() => new Session(Host);
+
     public void Dispose()
     {
         Server.Dispose();
@@ -75,5 +80,31 @@ public sealed class Front : IDisposable
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
+    }
+
+    private sealed class Session : TextReader
+    {
+        private readonly ManualResetEventSlim _waiting = new ManualResetEventSlim();
+        private readonly ManualResetEventSlim _quit = new ManualResetEventSlim();
+        private readonly Task _run;
+
+        public Session(Host host)
+        {
+            _run = Task.Run(() => host.Run(this, TextWriter.Null));
+            _waiting.Wait();
+        }
+
+        public override string ReadLine()
+        {
+            _waiting.Set();
+            _quit.Wait();
+            return "quit";
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            _quit.Set();
+            _run.Wait();
+        }
     }
 }
