@@ -180,6 +180,9 @@ public class PaymentJobTests
             Block(output, "---- cheque #1 ----"));
         Assert.DoesNotContain("Until next time", Block(output, "---- cheque #2 ----"));
         Assert.Equal(2, Regex.Matches(front.Log, "CashCheque added").Count);
+
+        using var off = new Front(config => config["PrintGuestInfoOnCashCheque"] = false);
+        Assert.DoesNotContain("Until next time", off.Run("order new", "order add 1 1 1", "order guest 1 1001", "close 1"));
     }
 
     [Fact]
