@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using FensaRixServer;
@@ -56,6 +58,14 @@ public sealed class Front : IDisposable
         return output.ToString();
     }
 
+    /// <summary>As <see cref="Run(string[])"/>; an <see cref="Action"/> among the lines runs in-process at its turn, while the plugin is up.</summary>
+    public string Run(params object[] steps)
+    {
+        var output = new StringWriter();
+        Host.Run(new StepReader(steps.Concat(new object[] { "quit" })), output);
+        return output.ToString();
+    }
+
     public void Dispose()
     {
         Server.Dispose();
@@ -65,6 +75,23 @@ public sealed class Front : IDisposable
         }
         catch (IOException)
         {
+        }
+    }
+
+    private sealed class StepReader(IEnumerable<object> steps) : TextReader
+    {
+        private readonly IEnumerator<object> _steps = steps.GetEnumerator();
+
+        public override string ReadLine()
+        {
+            while (_steps.MoveNext())
+            {
+                if (_steps.Current is not Action action)
+                    return (string)_steps.Current;
+                action();
+            }
+
+            return null;
         }
     }
 
