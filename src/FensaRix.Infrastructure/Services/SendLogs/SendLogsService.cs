@@ -87,7 +87,7 @@ namespace FensaRix.Infrastructure.Services.SendLogs
 
         private string GetDate(string filePath)
         {
-            var match = new Regex("([\\d-]{10})").Match(filePath).Value;
+            var match = new Regex("([\\d-]{10})").Match(Path.GetFileName(filePath)).Value;
             if(!string.IsNullOrWhiteSpace(match))
                 return match;
 
