@@ -137,12 +137,15 @@ public class ServerJobTests
         var zip = Path.Combine(front.Folder, "Logs", "plugin-FensaRix.2026-12-01.zip");
         File.WriteAllBytes(zip, Enumerable.Range(0, 500).Select(x => (byte)x).ToArray());
 
-        var output = front.Run("button 1", "1");
+        var output = front.Run("button 1", "0", "button 1", "1");
 
         Assert.Contains("  0: Today", output);
         Assert.Contains("  1: 2026-12-01", output);
+        Assert.Contains("[popup] FensaRix: Log file 'plugin-FensaRix' received: ", output);
         Assert.Contains("[popup] FensaRix: Log file 'plugin-FensaRix.2026-12-01' received: 500 bytes", output);
-        Assert.Equal(500, (int)front.Server.State["LogFiles"].Single()["Size"]);
+        var sent = front.Server.State["LogFiles"];
+        Assert.InRange((int)sent[0]["Size"], 1, front.Log.Length / 2);
+        Assert.Equal(500, (int)sent[1]["Size"]);
     }
 
     [Theory]
