@@ -85,6 +85,21 @@ public sealed class Front : IDisposable
         return _running.Result;
     }
 
+    /// <summary>As <see cref="Run(string[])"/>; an <see cref="Action"/> among the lines runs in-process at its turn, while the plugin is up.</summary>
+    public string Run(params object[] steps)
+    {
+        Start();
+        foreach (var step in steps)
+        {
+            if (step is Action action)
+                action();
+            else
+                Type((string)step);
+        }
+
+        return Quit();
+    }
+
     public void Dispose()
     {
         if (_running?.IsCompleted == false)
