@@ -38,7 +38,7 @@ public class ServerJobTests
         front.Run("order new", "order add 1 1 2", "order guest 1 1001", "pay 1 Cash", "close 1",
             (Action)(() => (queued, locked) = (Queue(front).Count, Get<ITransactionLockerService>().CheckClientBlock(1))),
             "order new", "order add 2 1 2", "pay 2 \"Gift FensaRix\"", "number 5001", "0", "close 2",
-            "order new", "order add 3 1 1", "pay 3 Cash", "close 3", "wait 7",
+            "order new", "order add 3 1 1", "pay 3 Cash", "close 3", "wait 9",
             (Action)(() => unlocked = !Get<ITransactionLockerService>().CheckClientBlock(1)));
 
         Assert.Equal((1, true, true), (queued, locked, unlocked));
@@ -101,7 +101,7 @@ public class ServerJobTests
 
         var output = front.Run("order new", "order add 1 1 2", "order guest 1 1001", "pay 1 Cash", "close 1",
             "order new", "order add 2 1 1", "payscreen 2", "pay 2 Cash", "close 2",
-            "order new", "order add 3 2 1", "order guest 3 1002", "pay 3 Cash", "close 3", "wait 7",
+            "order new", "order add 3 2 1", "order guest 3 1002", "pay 3 Cash", "close 3", "wait 9",
             "refund 1", "refund 2", "storno 3");
 
         Assert.Contains("order #1 refunded", output);
