@@ -55,14 +55,6 @@ public sealed class Front : IDisposable
 
     public string Log => File.ReadAllText(Path.Combine(Folder, "Logs", "plugin-FensaRix.log"));
 
-    /// <summary>Starts the plugin, runs the commands as typed into FrontHost, quits; returns what FrontHost printed.</summary>
-    public string Run(params string[] lines)
-    {
-        var output = new StringWriter();
-        Host.Run(new StringReader(string.Join("\n", lines) + "\nquit\n"), output);
-        return output.ToString();
-    }
-
     /// <summary>Starts the plugin and keeps FrontHost running on another thread until Quit; Type feeds it commands.</summary>
     public void Start()
     {
@@ -85,7 +77,10 @@ public sealed class Front : IDisposable
         return _running.Result;
     }
 
-    /// <summary>As <see cref="Run(string[])"/>; an <see cref="Action"/> among the lines runs in-process at its turn, while the plugin is up.</summary>
+    /// <summary>
+    /// Starts the plugin, types the commands into FrontHost, quits; returns what FrontHost printed.
+    /// An <see cref="Action"/> among the lines runs in-process at its turn, while the plugin is up.
+    /// </summary>
     public string Run(params object[] steps)
     {
         Start();
