@@ -35,15 +35,16 @@ public class ServerJobTests
         int queued = 0;
         bool locked = false, unlocked = false;
 
-        front.Run("order new", "order add 1 1 2", "order guest 1 1001", "pay 1 Cash", "close 1",
+        front.Run("order new", "order add 1 1 2", "order guest 1 1001", "payscreen 1", "pay 1 Cash", "close 1",
             (Action)(() => (queued, locked) = (Queue(front).Count, Get<ITransactionLockerService>().CheckClientBlock(1))),
             "order new", "order add 2 1 2", "pay 2 \"Gift FensaRix\"", "number 5001", "0", "close 2",
             "order new", "order add 3 1 1", "pay 3 Cash", "close 3", "wait 9",
             (Action)(() => unlocked = !Get<ITransactionLockerService>().CheckClientBlock(1)));
 
         Assert.Equal((1, true, true), (queued, locked, unlocked));
-        Assert.Equal(35m, (decimal)Sent(front, 1)["BonusAccrued"]);
-        Assert.Equal(535m, (decimal)Guest(front, 1)["BonusBalance"]);
+        Assert.Equal((700m, 665m), ((decimal)Sent(front, 1)["OrderSum"], (decimal)Sent(front, 1)["OrderSumWithDiscount"]));
+        Assert.Equal(33.25m, (decimal)Sent(front, 1)["BonusAccrued"]);
+        Assert.Equal(533.25m, (decimal)Guest(front, 1)["BonusBalance"]);
         Assert.Equal(700m, (decimal)Sent(front, 2)["DepositWriteOff"]);
         Assert.Equal(2300m, (decimal)Guest(front, 5001)["DepositBalance"]);
         Assert.Null(Sent(front, 3));

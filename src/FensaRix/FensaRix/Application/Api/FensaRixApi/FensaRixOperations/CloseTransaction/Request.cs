@@ -19,10 +19,12 @@ namespace FensaRix.Application.Api.FensaRixApi.FensaRixOperations.CloseTransacti
         public class Handler : IRequestHandler<Request, DefaultResponse>
         {
             private readonly IApiProvider _apiProvider;
+            private readonly IFensaRixMediator _fensaRixMediator;
 
-            public Handler(IApiProvider apiProvider)
+            public Handler(IApiProvider apiProvider, IFensaRixMediator fensaRixMediator)
             {
                 _apiProvider = apiProvider;
+                _fensaRixMediator = fensaRixMediator;
             }
 
             public async Task<DefaultResponse> Handle(Request request, CancellationToken cancellationToken)
@@ -32,8 +34,12 @@ namespace FensaRix.Application.Api.FensaRixApi.FensaRixOperations.CloseTransacti
 
                 DiscountResult discountResult = null;
                 if (request.PluginOrder.Client != null)
+                {
                     discountResult = await _apiProvider.GetDiscount(new GetDiscountRequest(frontOrder, clientId), frontOrder)
                         .ConfigureAwait(false);
+                    var guestInfo = await _fensaRixMediator.GetGuestInfo(request.PluginOrder.Client, frontOrder.Id).ConfigureAwait(false);
+                    request.PluginOrder.Client.Loyalty.Update(discountResult, guestInfo);
+                }
 
                 var closeRequest = new CloseTransactionRequest(request.PluginOrder, clientId, discountResult);
 
