@@ -1,6 +1,8 @@
 // Stand-in for the FensaRix loyalty server (the API behind ApiProvider): serves
 // /api/iiko/v3/{route}/{token} on 127.0.0.1, keeps tokens, rules, guests and transactions in memory
 // (loaded from the data file) and computes every answer from the request and that state.
+// CloseOrder credits a sold certificate: a request whose DepositClientId is not its ClientId and which
+// writes nothing off (a top-up order) adds OrderSumWithDiscount to that deposit; ReturnOrder takes it back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -250,10 +252,12 @@ public class LoyaltyServer : IDisposable
 
         var paidByMoney = Math.Max(0, ((decimal?)body["OrderSumWithDiscount"] ?? 0) - bonusWriteOff - depositWriteOff);
         var accrued = guest == null ? 0 : Round(paidByMoney * (decimal)Rules["BonusAccrualPercent"] / 100);
+        var credited = depositClientId != clientId && bonusWriteOff == 0 && depositWriteOff == 0
+            ? (decimal?)body["OrderSumWithDiscount"] ?? 0 : 0;
         if (guest != null)
             guest["BonusBalance"] = (decimal)guest["BonusBalance"] - bonusWriteOff + accrued;
         if (depositGuest != null)
-            depositGuest["DepositBalance"] = (decimal)depositGuest["DepositBalance"] - depositWriteOff;
+            depositGuest["DepositBalance"] = (decimal)depositGuest["DepositBalance"] - depositWriteOff + credited;
 
         Transactions[orderId] = new JObject
         {
@@ -266,6 +270,7 @@ public class LoyaltyServer : IDisposable
             ["OrderSumWithDiscount"] = body["OrderSumWithDiscount"],
             ["BonusWriteOff"] = bonusWriteOff,
             ["DepositWriteOff"] = depositWriteOff,
+            ["DepositCredited"] = credited,
             ["BonusAccrued"] = accrued,
             ["Status"] = "Closed"
         };
@@ -283,7 +288,7 @@ public class LoyaltyServer : IDisposable
         if (guest != null)
             guest["BonusBalance"] = (decimal)guest["BonusBalance"] + (decimal)transaction["BonusWriteOff"] - (decimal)transaction["BonusAccrued"];
         if (depositGuest != null)
-            depositGuest["DepositBalance"] = (decimal)depositGuest["DepositBalance"] + (decimal)transaction["DepositWriteOff"];
+            depositGuest["DepositBalance"] = (decimal)depositGuest["DepositBalance"] + (decimal)transaction["DepositWriteOff"] - (decimal)transaction["DepositCredited"];
 
         transaction["Status"] = "Returned";
         transaction["ReturnedSum"] = body["OrderSumWithDiscount"];

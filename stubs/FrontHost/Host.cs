@@ -288,7 +288,7 @@ namespace FrontHost
                         : args[2] == "common" ? OrderServiceTypes.Common
                         : throw new ArgumentException($"unknown order type '{args[2]}'");
                     var created = Till.CreateOrder(serviceType);
-                    Print($"order #{created.Number} created ({serviceType})");
+                    Print($"order #{created.Number} created ({serviceType}), id {created.Id}");
                     break;
                 case "order" when Arg(1) == "add":
                     AddProduct(FindOrder(Arg(2)), Arg(3), args.Count > 4 ? Number(args[4]) : 1);
@@ -563,7 +563,7 @@ namespace FrontHost
 
         private void ShowOrder(Order order)
         {
-            Print($"order #{order.Number} ({order.OrderType.OrderServiceType}) {order.Status}");
+            Print($"order #{order.Number} ({order.OrderType.OrderServiceType}) {order.Status}, id {order.Id}");
             foreach (var item in order.ProductItems.Where(x => !x.Deleted))
             {
                 Print($"  {item.Product.Number} {item.Product.Name} x{item.Amount} = {Money(item.Cost)} [{item.Product.Kitchen.Name}]");

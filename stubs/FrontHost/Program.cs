@@ -20,7 +20,7 @@ namespace FrontHost
                 return 2;
             }
 
-            return new Host(data, dir, plugin).Run(Console.In, Console.Out);
+            return new Host(data, System.IO.Path.GetFullPath(dir), plugin).Run(Console.In, Console.Out);
         }
     }
 }

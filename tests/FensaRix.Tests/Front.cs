@@ -24,6 +24,8 @@ public sealed class Front : IDisposable
 
     private readonly Input _input = new Input();
 
+    private readonly StringWriter _output = new StringWriter();
+
     private Task<string> _running;
 
     public Front(Action<JObject> configure = null)
@@ -53,16 +55,18 @@ public sealed class Front : IDisposable
 
     public Host Host { get; }
 
+    /// <summary>What the running FrontHost has printed so far.</summary>
+    public string Output => _output.ToString();
+
     public string Log => File.ReadAllText(Path.Combine(Folder, "Logs", "plugin-FensaRix.log"));
 
     /// <summary>Starts the plugin and keeps FrontHost running on another thread until Quit; Type feeds it commands.</summary>
     public void Start()
     {
-        var output = new StringWriter();
         _running = Task.Run(() =>
         {
-            Host.Run(_input, output);
-            return output.ToString();
+            Host.Run(_input, _output);
+            return _output.ToString();
         });
         _input.Type(new string[0]);
     }

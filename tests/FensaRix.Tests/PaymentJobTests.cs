@@ -85,15 +85,19 @@ public class PaymentJobTests
     public void Top_up_adds_a_zero_payment_for_a_gift_dish_and_is_refused_with_other_loyalty_payments()
     {
         using var front = new Front();
+        decimal Deposit() => (decimal)front.Server.State["Guests"].Single(x => (int)x["ClientId"] == 5001)["DepositBalance"];
+        decimal toppedUp = 0;
 
         var output = front.Run(
-            "order new", "order add 1 900 1", $"pay 1 {TopUp}", "number 5001",
+            "order new", "order add 1 900 1", $"pay 1 {TopUp}", "number 5001", "pay 1 Cash", "close 1", "wait 9",
+            (System.Action)(() => toppedUp = Deposit()), "refund 1",
             "order new", "order add 2 1 1", $"pay 2 {TopUp}",
             "order new", "order add 3 1 1", $"pay 3 {Gift}", "number 5001", "1", "order add 3 900 1", $"pay 3 {TopUp}",
             "order new", "order add 4 1 1", "order guest 4 1001", "payscreen 4", "order add 4 900 1", $"pay 4 {TopUp}");
 
         Assert.Contains("[notification] FensaRix: The gift certificate was found in the system", output);
         Assert.Contains("order #1: payment Gift FensaRix Top-up 0.00 (from 0.00 to 0.00)", output);
+        Assert.Equal((4000m, 3000m), (toppedUp, Deposit()));
         Assert.Contains("payment refused: PaymentActionFailedException: This dish cannot top up a gift certificate", output);
         Assert.Contains("payment refused: PaymentActionFailedException: Cannot top up the gift certificate, delete it from the order", output);
         Assert.Contains("payment refused: PaymentActionFailedException: Cannot top up a gift certificate when the order has a discount", output);

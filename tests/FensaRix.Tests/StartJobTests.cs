@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -87,7 +88,8 @@ public class StartJobTests
         front.Start();
         front.Type("order new", "order add 1 2", "order add 1 4");
         var order = front.Host.Till.Orders.Single();
-        var api = $"http://127.0.0.1:8115/orders/{order.Id}/";
+        var id = Regex.Match(front.Output, @"order #1 created \(Common\), id (\S+)").Groups[1].Value;
+        var api = $"http://127.0.0.1:8115/orders/{id}/";
 
         var ping = Send(HttpMethod.Get, "http://127.0.0.1:8115/ping");
         var checkin = Send(HttpMethod.Post, api + "checkin", Json("{\"Value\": \"token-1002\"}"));
