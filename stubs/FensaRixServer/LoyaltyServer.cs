@@ -250,10 +250,10 @@ public class LoyaltyServer : IDisposable
         if (depositWriteOff > ((decimal?)depositGuest?["DepositBalance"] ?? 0))
             return (200, Answer(false, $"Недостаточно средств на депозите: списание {depositWriteOff}, баланс {(decimal?)depositGuest?["DepositBalance"] ?? 0}"));
 
-        var paidByMoney = Math.Max(0, ((decimal?)body["OrderSumWithDiscount"] ?? 0) - bonusWriteOff - depositWriteOff);
+        var orderSumWithDiscount = (decimal?)body["OrderSumWithDiscount"] ?? 0;
+        var paidByMoney = Math.Max(0, orderSumWithDiscount - bonusWriteOff - depositWriteOff);
         var accrued = guest == null ? 0 : Round(paidByMoney * (decimal)Rules["BonusAccrualPercent"] / 100);
-        var credited = depositClientId != clientId && bonusWriteOff == 0 && depositWriteOff == 0
-            ? (decimal?)body["OrderSumWithDiscount"] ?? 0 : 0;
+        var credited = depositClientId != clientId && bonusWriteOff == 0 && depositWriteOff == 0 ? orderSumWithDiscount : 0;
         if (guest != null)
             guest["BonusBalance"] = (decimal)guest["BonusBalance"] - bonusWriteOff + accrued;
         if (depositGuest != null)
