@@ -85,7 +85,7 @@ public class PaymentJobTests
     public void Top_up_adds_a_zero_payment_for_a_gift_dish_and_is_refused_with_other_loyalty_payments()
     {
         using var front = new Front();
-        decimal Deposit() => (decimal)front.Server.State["Guests"].Single(x => (int)x["ClientId"] == 5001)["DepositBalance"];
+        decimal Deposit() => (decimal)ServerJobTests.Guest(front, 5001)["DepositBalance"];
         decimal toppedUp = 0;
 
         var output = front.Run(

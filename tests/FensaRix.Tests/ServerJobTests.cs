@@ -26,7 +26,7 @@ public class ServerJobTests
     private static JToken Sent(Front front, int orderNumber) =>
         front.Server.State["Transactions"].Values().SingleOrDefault(x => (int)x["OrderNumber"] == orderNumber);
 
-    private static JToken Guest(Front front, int id) => front.Server.State["Guests"].Single(x => (int)x["ClientId"] == id);
+    internal static JToken Guest(Front front, int id) => front.Server.State["Guests"].Single(x => (int)x["ClientId"] == id);
 
     [Fact]
     public void Closed_orders_are_queued_with_the_guest_locked_then_closed_on_the_server_and_anonymous_ones_dropped()
