@@ -62,7 +62,7 @@ public class ServerRuleTests
     }
 
     [Fact]
-    public void One_request_per_order_and_route_is_in_flight_the_next_waits_for_it()
+    public void One_request_per_order_and_route_is_in_flight_the_next_waits_for_it_and_sends_its_own_even_when_it_failed()
     {
         var api = new HeldRequests();
         var service = new RequestControllerService(api);
@@ -75,11 +75,11 @@ public class ServerRuleTests
         service.SendRequest<string>(To("GetDiscount", new Resto.Front.Api.Host.Order { Id = Guid.NewGuid() }));
 
         Assert.Equal(new[] { "GetDiscount", "GuestInfo", "GetDiscount" }, api.Routes);
-        api.Answer(0, "first");
-        Assert.Equal("first", first.Result);
+        api.Fail(0);
+        Assert.IsType<HttpRequestException>(Assert.Throws<AggregateException>(() => first.Result).InnerException);
         Assert.True(SpinWait.SpinUntil(() => api.Routes.Length == 4, 5000));
         api.Answer(3, "second");
-        Assert.True(second.Wait(5000));
+        Assert.Equal("second", second.Result);
     }
 
     [Fact]
@@ -214,6 +214,11 @@ public class ServerRuleTests
         public void Answer(int index, string value)
         {
             lock (_sent) _sent[index].Answer.SetResult(value);
+        }
+
+        public void Fail(int index)
+        {
+            lock (_sent) _sent[index].Answer.SetException(new HttpRequestException("refused"));
         }
 
         public ILogger GetScopedLogger() => NullLogger.Instance;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using FensaRix.Application.Api.FensaRixApi;
@@ -35,6 +36,7 @@ namespace FensaRix.Infrastructure.Services.RequestController
             }
 
             var requestKey = GetKeyFrom(request.IikoOrder.Id, request.ApiRoute);
+            Task<dynamic> ownRequest = null;
             try
             {
                 var exist = ExecutingRequests.TryGetValue(requestKey, out var executingRequest);
@@ -46,19 +48,19 @@ namespace FensaRix.Infrastructure.Services.RequestController
                         throw new InvalidOperationException($"Executing request exist but was null for '{requestKey}'");
                     }
                     _logger.LogInformation($"Exist, wait. Key: {requestKey}, [{ExecutingRequests.Count}]Dictionary: {string.Join(", ", ExecutingRequests.Keys)}");
-                    await executingRequest.ConfigureAwait(false);
+                    await Task.WhenAny(executingRequest).ConfigureAwait(false);
                 }
                 _logger.LogInformation($"Add. Key: {requestKey}, [{ExecutingRequests.Count}]Dictionary: {string.Join(", ", ExecutingRequests.Keys)}");
-                ExecutingRequests.TryAdd(requestKey, SendRequestTask());
+                ExecutingRequests[requestKey] = ownRequest = SendRequestTask();
                 _logger.LogInformation($"[{ExecutingRequests.Count}]Dictionary: {string.Join(", ", ExecutingRequests.Keys)}");
 
-                return await ExecutingRequests[requestKey]
+                return await ownRequest
                     .ConfigureAwait(false);
             }
             finally
             {
                 _logger.LogInformation($"Remove. Key: {requestKey}, [{ExecutingRequests.Count}]Dictionary: {string.Join(", ", ExecutingRequests.Keys)}");
-                ExecutingRequests.TryRemove(requestKey, out _);
+                ((ICollection<KeyValuePair<string, Task<dynamic>>>)ExecutingRequests).Remove(new KeyValuePair<string, Task<dynamic>>(requestKey, ownRequest));
             }
         }
 
