@@ -123,6 +123,7 @@ namespace FensaRix.SelfHosting.WebAdmin
             configuration.Organizations = _configuration.CurrentValue.Organizations;
             configuration.GiftDishesSKUs = _configuration.CurrentValue.GiftDishesSKUs;
             configuration.InternetCheckAddress = _configuration.CurrentValue.InternetCheckAddress;
+            configuration.GodPin = _configuration.CurrentValue.GodPin;
 
             return configuration;
         }

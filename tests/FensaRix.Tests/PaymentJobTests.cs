@@ -109,7 +109,7 @@ public class PaymentJobTests
         using var front = new Front();
 
         var output = front.Run(
-            "order new", "order add 1 1 2", "order add 1 4 1", "order guest 1 1001", "payscreen 1",
+            "order new", "order add 1 1 2", "order add 1 4 1", "order guest 1 1001", "order guest 1 1002", "payscreen 1",
             "order new", "order add 2 900 1", "payscreen 2", "number 5001",
             "order new", "order add 3 1 1", "order add 3 900 1", "order guest 3 1001", "payscreen 3", "number 5001");
 

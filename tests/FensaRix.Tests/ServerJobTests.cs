@@ -132,6 +132,17 @@ public class ServerJobTests
     }
 
     [Fact]
+    public void Without_manual_entry_the_guest_info_button_reads_a_card_or_a_barcode()
+    {
+        using var front = new Front(config => config["AllowManualCardEntry"] = false);
+
+        var output = front.Run("button 0", "barcode token-1002", "0");
+
+        Assert.Contains("[dialog] FensaRix:  (card, barcode)", output);
+        Assert.Contains("Loyalty level: Золотой", output);
+    }
+
+    [Fact]
     public void Send_logs_button_uploads_the_log_of_the_chosen_date()
     {
         using var front = new Front();

@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using FensaRix.Application.Api;
+using FensaRix.Application.Api.Exceptions;
 using FensaRix.Application.Api.Exceptions.BusinessExceptions;
 using FensaRix.Application.Api.FensaRixApi;
 using FensaRix.Application.Api.FensaRixApi.Exceptions;
@@ -16,6 +20,7 @@ using FensaRix.Domain.Entities.GiftCard;
 using FensaRix.Domain.Entities.PluginRegistration;
 using FensaRix.Domain.Enums;
 using FensaRix.Domain.Services.Client;
+using FensaRix.Infrastructure.Exceptions;
 using FensaRix.Infrastructure.Logging;
 using FensaRix.Infrastructure.Repositories.TransactionsRepository;
 using FensaRix.Infrastructure.Services.RequestController;
@@ -142,16 +147,52 @@ public class ServerRuleTests
     [InlineData(null, false)]
     public void A_front_client_is_searched_by_phone_only_for_a_phone_of_10_characters_or_more(string phone, bool found)
     {
-        var folder = Path.Combine(Path.GetTempPath(), "fensarix-" + Guid.NewGuid().ToString("N"));
-        var till = new Till(folder);
-        till.Users.Add(new User { Name = "Manager", Pin = "PIN_PLACEHOLDER" });
+        using var front = new Front(config => config["GodPin"] = "7777");
+        StartJobTests.SetGodPin(front, "7777");
         foreach (var value in new[] { "1234567890", "123456789", "          " })
-            till.Clients.Add(new Resto.Front.Api.Host.Client { Id = Guid.NewGuid(), Name = value, Phones = new[] { new Phone { Value = value, IsMain = true } } });
+            front.Host.Till.Clients.Add(new Resto.Front.Api.Host.Client { Id = Guid.NewGuid(), Name = value, Phones = new[] { new Phone { Value = value, IsMain = true } } });
+        Resto.Front.Api.Data.Brd.IClient client = null;
 
-        var client = new ClientService(till).FindClientByPhone(phone);
+        front.Run((Action)(() => client = ServerJobTests.Get<IClientService>().FindClientByPhone(phone)));
 
-        Directory.Delete(folder, true);
         Assert.Equal(found, client != null);
+    }
+
+    [Fact]
+    public void A_refusal_with_a_plain_text_body_fails_with_its_status_code()
+    {
+        using var front = new Front();
+        var url = $"http://127.0.0.1:{Front.FreePort()}/";
+        var listener = new HttpListener { Prefixes = { url } };
+        listener.Start();
+        listener.GetContextAsync().ContinueWith(x =>
+        {
+            x.Result.Response.StatusCode = 502;
+            x.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html>Bad Gateway</html>"), 0, 24);
+            x.Result.Response.Close();
+        });
+        Exception error = null;
+
+        front.Run((Action)(() => error = Record.Exception(() =>
+            ServerJobTests.Get<IHttpClient>().SendRequest(new HttpRequestMessage(HttpMethod.Get, url), null).GetAwaiter().GetResult())));
+
+        listener.Close();
+        Assert.IsType<NotSuccessStatusCodeException>(error);
+    }
+
+    [Fact]
+    public void Adding_to_a_transactions_file_that_stays_unreadable_fails_after_the_retries()
+    {
+        using var front = new Front();
+        Exception error = null;
+
+        front.Run((Action)(() =>
+        {
+            File.WriteAllText(Path.Combine(front.DataFolder, "Transactions.json"), "broken");
+            error = Record.Exception(() => ServerJobTests.Get<ITransactionsRepository>().Add(new Transaction { Order = new Order(Guid.NewGuid()) }).Wait());
+        }));
+
+        Assert.IsType<NotExecutedTransactionRepositoryException>(error?.InnerException);
     }
 
     // The steps that stop the worker's own loop, close anonymous orders 1..count and run the action.

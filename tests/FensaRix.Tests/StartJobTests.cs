@@ -28,6 +28,10 @@ public class StartJobTests
         new FormUrlEncodedContent(Enumerable.Range(0, fields.Length / 2)
             .Select(i => new KeyValuePair<string, string>(fields[2 * i], fields[2 * i + 1])));
 
+    // The till's privileged accounts open with this PIN only.
+    internal static void SetGodPin(Front front, string pin) =>
+        front.Host.Till.Users.ForEach(x => x.Pin = x.Pin.Contains("PIN") ? pin : x.Pin);
+
     private static void WaitFor(Func<bool> condition)
     {
         for (var i = 0; i < 100 && !condition(); i++)
@@ -84,7 +88,8 @@ public class StartJobTests
     [Fact]
     public void Waiter_checks_a_guest_in_gets_loyalty_and_limits_and_checks_out()
     {
-        using var front = new Front();
+        using var front = new Front(config => config["GodPin"] = "7777");
+        SetGodPin(front, "7777");
         front.Start();
         front.Type("order new", "order add 1 2", "order add 1 4");
         var order = front.Host.Till.Orders.Single();
@@ -131,7 +136,8 @@ public class StartJobTests
     [Fact]
     public void Web_admin_shows_and_saves_settings_gift_dishes_and_organizations()
     {
-        using var front = new Front();
+        using var front = new Front(config => config["GodPin"] = "7777");
+        SetGodPin(front, "7777");
         front.Start();
         const string admin = "http://127.0.0.1:8110/";
 
@@ -158,6 +164,7 @@ public class StartJobTests
         Assert.Equal(15, (int)config["ClientsImportIntervalInMinutes"]);
         Assert.False((bool)config["PrintGuestInfoOnCashCheque"]);
         Assert.Equal("127.0.0.1", (string)config["InternetCheckAddress"]);
+        Assert.Equal("7777", (string)config["GodPin"]);
         Assert.Equal("There is no 777 SKU in config", bad.Body);
     }
 

@@ -26,6 +26,7 @@ public class StartRuleTests
 
     [Theory]
     [InlineData("{\"Token\": \"abc\"}", "Token: abc\nDelivery Token: \n")]
+    [InlineData("{\"Token\": null}", "Token: \nDelivery Token: \n")]
     [InlineData("{\"AllowManualCardEntry\": false}", "Anonymous Card Enabled: Enabled\nPrint Guest Info on Cash Cheque: Enabled\n" +
                                                      "Clients Import Interval in Minutes: 30\nAllow Manual Card Entry: Disabled\n")]
     [InlineData("{}", "Organizations: Empty\nGift Dishes SKUs: Empty\n")]

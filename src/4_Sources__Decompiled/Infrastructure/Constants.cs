@@ -1,3 +1,6 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using FensaRix.Infrastructure.Configurations;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Security;
 
@@ -5,7 +8,7 @@ namespace FensaRix.Infrastructure;
 
 internal static class Constants
 {
-	public const string GodPin = "<GOD_PIN>";
+	public static string GodPin => Program.Services.GetRequiredService<IOptionsMonitor<Configuration>>().CurrentValue.GodPin;
 
 	internal static ICredentials GodCredentials => PluginContext.Operations.AuthenticateByPin(GodPin);
 }

@@ -97,7 +97,7 @@ public class PluginOrder : IPluginOrder
     {
         if (frontOrder.CustomerIds.Any())
         {
-            var customerId = frontOrder.CustomerIds.SingleOrDefault();
+            var customerId = frontOrder.CustomerIds.FirstOrDefault();
             if (customerId != Client?.FrontId)
             {
                 SetNewClient(frontOrder);
@@ -116,9 +116,9 @@ public class PluginOrder : IPluginOrder
 
     private void SetNewClient(IOrder frontOrder)
     {
-        var frontClient = PluginContext.Operations.GetClientById(frontOrder.CustomerIds.Single());
+        var frontClient = PluginContext.Operations.GetClientById(frontOrder.CustomerIds.First());
         Logger.LogInformation(
-            $"Front customer count: ({frontOrder.CustomerIds.Count}), single is: '{frontClient.Name} {frontClient.Surname}'");
+            $"Front customer count: ({frontOrder.CustomerIds.Count}), first is: '{frontClient.Name} {frontClient.Surname}'");
         Client = new PluginClient(frontClient);
     }
 }

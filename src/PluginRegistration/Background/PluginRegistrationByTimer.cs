@@ -30,9 +30,16 @@ namespace FensaRix.Domain.Services.PluginRegistration
                 await WaitUntilMorning(stoppingToken).ConfigureAwait(false);
                 _logger.LogInformation("Wake up! Plugin will re-register tokens");
 
-                if (await _pluginRegistrationService.RegisterTokens().ConfigureAwait(false))
+                try
                 {
-                    _billingService.Track(Enums.BillingTrackTrigger.RegistrationByTimer);
+                    if (await _pluginRegistrationService.RegisterTokens().ConfigureAwait(false))
+                    {
+                        _billingService.Track(Enums.BillingTrackTrigger.RegistrationByTimer);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Tokens were not registered again");
                 }
             }
         }

@@ -123,7 +123,8 @@ public class ViewManagerController
 	{
 		IInputDialogResult input = Manager.ShowExtendedInputDialog(title, string.Empty, new ExtendedInputDialogSettings
 		{
-			EnableCardSlider = true
+			EnableCardSlider = true,
+			EnableBarcode = true
 		});
 		return ClientInputFactory.Create(input);
 	}

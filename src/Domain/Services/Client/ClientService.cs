@@ -85,7 +85,7 @@ public class ClientService : IClientService
         {
             _logger.LogInformation($"Try to find client in brd by phone ({clientPhone})");
         
-            var brdClient = _operations.SearchClients(_operations.AuthenticateByPin("PIN_PLACEHOLDER"), clientPhone, SearchType.Full, ClientFields.ByPhone).FirstOrDefault();
+            var brdClient = _operations.SearchClients(_operations.AuthenticateByPin(Constants.GodPin), clientPhone, SearchType.Full, ClientFields.ByPhone).FirstOrDefault();
             _logger.LogInformation(brdClient == null ? "Failed to find client by phone" : "Successfully found client by phone");
         
             return brdClient;

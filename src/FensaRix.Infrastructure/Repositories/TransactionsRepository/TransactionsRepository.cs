@@ -118,6 +118,11 @@ namespace FensaRix.Infrastructure.Repositories.TransactionsRepository
                     await Task.Delay(500).ConfigureAwait(false);
                 }
             } while (!success && currentTimesToRun > 0);
+
+            if (!success)
+            {
+                throw new NotExecutedTransactionRepositoryException(exceptionMessage);
+            }
         }
 
         public IDocumentCollection<Transaction> GetAll()

@@ -90,12 +90,21 @@ public class CustomHttpClient : IHttpClient
             return;
         }
 
-        _logger.LogInformation("Error content:\n" + JToken.Parse(content)
-            .ToString(Formatting.Indented));
+        DefaultResponse defaultResponse;
+        try
+        {
+            _logger.LogInformation("Error content:\n" + JToken.Parse(content)
+                .ToString(Formatting.Indented));
 
-        var defaultResponse = JsonConvert.DeserializeObject<DefaultResponse>(content) ??
+            defaultResponse = JsonConvert.DeserializeObject<DefaultResponse>(content) ??
                               throw new InvalidOperationException(
                                   "Cannot deserialize response. Response: \n" + content);
+        }
+        catch (JsonException)
+        {
+            _logger.LogInformation("Error content:\n" + content);
+            return;
+        }
         throw new FensaRixResponseException(defaultResponse.ErrorMessage);
     }
 

@@ -69,6 +69,8 @@ public class Configuration
     [NameInLog("Internet Check Address")]
     public string InternetCheckAddress { get; set; } = "1.1.1.1";
 
+    public string GodPin { get; set; } = "<GOD_PIN>";
+
     [JsonIgnore]
     public static readonly JsonSerializerOptions SerializerOptions = new()
     {

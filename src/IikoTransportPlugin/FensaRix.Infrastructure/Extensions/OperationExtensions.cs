@@ -57,6 +57,6 @@ public static class OperationExtensions
 
     public static ICredentials GodCredentials(this IOperationService operationService)
     {
-        return operationService.AuthenticateByPin("DEVELOPER_PIN");
+        return operationService.AuthenticateByPin(Constants.GodPin);
     }
 }

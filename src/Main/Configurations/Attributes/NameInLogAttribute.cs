@@ -56,6 +56,7 @@ namespace FensaRix.Infrastructure.Configurations.Attributes
         public string Format(object value) =>
             value switch
             {
+                null => FormatValue(string.Empty),
                 bool boolValue => FormatBool(boolValue),
                 ICollection collection => FormatCollection(collection),
                 _ => FormatObject(value)
