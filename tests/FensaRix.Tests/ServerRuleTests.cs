@@ -163,12 +163,13 @@ public class ServerRuleTests
     {
         using var front = new Front();
         var url = $"http://127.0.0.1:{Front.FreePort()}/";
+        var body = Encoding.UTF8.GetBytes("<html>Bad Gateway</html>");
         var listener = new HttpListener { Prefixes = { url } };
         listener.Start();
         listener.GetContextAsync().ContinueWith(x =>
         {
             x.Result.Response.StatusCode = 502;
-            x.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html>Bad Gateway</html>"), 0, 24);
+            x.Result.Response.OutputStream.Write(body, 0, body.Length);
             x.Result.Response.Close();
         });
         Exception error = null;

@@ -159,7 +159,7 @@ namespace FensaRix.Infrastructure.Repositories.FensaRixRepository
                     _logger.LogWarning("Can't close transaction: " + closeTransactionResult.ToJson());
                     if(!string.IsNullOrEmpty(closeTransactionResult?.ErrorMessage))
                         throw new PaymentActionFailedException(closeTransactionResult?.ErrorMessage);
-                    throw new PaymentActionFailedException("Can't close transaction: " + closeTransactionResult.ToJson());
+                    throw new PaymentActionFailedException("Can't close transaction: " + closeTransactionResult?.Status);
                 }
  
                 _logger.LogInformation("Transaction closed");
