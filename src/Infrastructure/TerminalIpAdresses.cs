@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
@@ -31,11 +30,7 @@ public static class TerminalIpAdresses
 
 	public static IEnumerable<string> GetV4IpsForNetwork(NetworkInterface n)
 	{
-		return from ip in n.GetIPProperties().UnicastAddresses.Select(delegate(UnicastIPAddressInformation ip)
-			{
-				IPAddress address = ip.Address;
-				return address;
-			})
+		return from ip in n.GetIPProperties().UnicastAddresses.Select(ip => ip.Address)
 			where ip.AddressFamily == AddressFamily.InterNetwork
 			select ip.ToString();
 	}

@@ -431,7 +431,7 @@ namespace FrontHost
             if (type.PaymentSystemKey == null)
             {
                 var rest = Math.Max(0, order.ResultSum - order.PaymentItems.Sum(x => x.Sum));
-                var added = (PaymentItem)Till.AddPaymentItem(sum ?? rest, null, type, order, Cashier);
+                var added = Till.AddPaymentItem(sum ?? rest, null, type, order, Cashier);
                 Print($"order #{order.Number}: payment {type.Name} {Money(added.Sum)}");
                 return;
             }
@@ -577,7 +577,7 @@ namespace FrontHost
                 Print($"  payment {payment.Type.Name} {Money(payment.Sum)}");
             foreach (var id in order.Customers)
             {
-                var client = (Client)Till.GetClientById(id);
+                var client = Till.GetClientById(id);
                 Print($"  guest {client?.Name} {client?.Surname} (card {client?.CardNumber})");
             }
 

@@ -44,28 +44,20 @@ public class ViewManagerController
 			});
 			if (inputDialogResult == null)
 			{
-				Microsoft.Extensions.Logging.ILogger logger = Logger;
-				object[] array = new object[0];
-				logger.LogInformation("FensaRix payment not added - pin not inputed.", array);
+				Logger.LogInformation("FensaRix payment not added - pin not inputed.");
 				throw new PaymentActionFailedException(Translate.OrderInBillStatusLoyaltyCantApplied);
 			}
 			if (string.IsNullOrEmpty(Configuration.AdminPin))
 			{
-				Microsoft.Extensions.Logging.ILogger logger2 = Logger;
-				object[] array = new object[0];
-				logger2.LogInformation("Admin PIN Not Set in Plugin config. FensaRix payment not added.", array);
+				Logger.LogInformation("Admin PIN Not Set in Plugin config. FensaRix payment not added.");
 				throw new PaymentActionFailedException(Translate.AdminPinNotSet);
 			}
 			if (((StringInputDialogResult)inputDialogResult).Result != Configuration.AdminPin)
 			{
-				Microsoft.Extensions.Logging.ILogger logger3 = Logger;
-				object[] array = new object[0];
-				logger3.LogInformation("The administrator pin does not match the one specified in the plugin config. FensaRix payment not added - order status bill.", array);
+				Logger.LogInformation("The administrator pin does not match the one specified in the plugin config. FensaRix payment not added - order status bill.");
 				throw new PaymentActionFailedException(Translate.PinCodeDoesntMatchWithConfig);
 			}
-			Microsoft.Extensions.Logging.ILogger logger4 = Logger;
-			object[] array2 = new object[0];
-			logger4.LogInformation("Administrator pin used", array2);
+			Logger.LogInformation("Administrator pin used");
 		}
 	}
 
