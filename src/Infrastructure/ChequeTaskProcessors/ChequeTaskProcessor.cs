@@ -87,10 +87,10 @@ namespace FensaRix.Infrastructure.ChequeTaskProcessors
             }
             catch (FensaRixResponseException exception)
             {
-                var completedExternalLoyaltyBonus = RefundCanBeSentRepository
+                var refundCanBeSent = RefundCanBeSentRepository
                     .RefundCanBeSent.GetValueFor(_operationService.GetOrderById(chequeTask.OrderId), _operationService);
                 
-                if (exception.Message.Contains("Transaction not found") && !completedExternalLoyaltyBonus)
+                if (exception.Message.Contains("Transaction not found") && !refundCanBeSent)
                 {
                     return null;
                 }

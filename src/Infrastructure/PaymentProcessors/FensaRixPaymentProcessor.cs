@@ -251,12 +251,12 @@ namespace FensaRix.Infrastructure.PaymentProcessors
                 decimal sumLeftToPay;
                 if (isDeliveryOrder)
                 {
-                    var sumMinusOtherPaymentItems = pluginOrder.GetFrontOrder().Payments
-                        .Where(id => id.Type.Kind != PaymentTypeKind.Prepay &&
-                                     id.Type.Id != pluginPaymentItem.PaymentType.Id)
-                        .Sum(@if => @if.Sum);
+                    var otherPaymentItemsSum = pluginOrder.GetFrontOrder().Payments
+                        .Where(x => x.Type.Kind != PaymentTypeKind.Prepay &&
+                                     x.Type.Id != pluginPaymentItem.PaymentType.Id)
+                        .Sum(x => x.Sum);
                     sumLeftToPay = pluginOrder.GetFrontOrder().ResultSum -
-                                   sumMinusOtherPaymentItems;
+                                   otherPaymentItemsSum;
                 }
                 else
                 {

@@ -27,10 +27,10 @@ namespace FensaRix.Infrastructure.PaymentProcessors
 	[Singletone]
 	public class GiftCardPaymentProcessor : PluginPaymentProcessorBase
 	{
-		internal const string FensaRixPaymentSystemKey = "GiftFensaRix";
+		internal const string GiftCardPaymentSystemKey = "GiftFensaRix";
 
 		/// <inheritdoc />
-		public override string PaymentSystemKey => FensaRixPaymentSystemKey;
+		public override string PaymentSystemKey => GiftCardPaymentSystemKey;
 
 		/// <inheritdoc />
 		public override string PaymentSystemName => "Gift FensaRix";
@@ -154,7 +154,7 @@ namespace FensaRix.Infrastructure.PaymentProcessors
 		internal static IEnumerable<IPaymentType> FindAllPaymentTypes()
 		{
 			return PluginContext.Operations.GetPaymentTypes()
-				.Where( x => PluginContext.Operations.GetPaymentSystemKey( x ) == FensaRixPaymentSystemKey );
+				.Where( x => PluginContext.Operations.GetPaymentSystemKey( x ) == GiftCardPaymentSystemKey );
 		}
 	}
 }

@@ -11,9 +11,9 @@ namespace FensaRix.SelfHosting.WebAdmin
         private static IReadOnlyCollection<Assembly>? _assemblies;
 
         public IReadOnlyCollection<Assembly> GetAssemblies()
-            => _assemblies ?? (_assemblies = GetNancyOrWaiterAssemblies());
+            => _assemblies ?? (_assemblies = GetNancyOrFensaRixAssemblies());
 
-        private static IReadOnlyCollection<Assembly> GetNancyOrWaiterAssemblies() =>
+        private static IReadOnlyCollection<Assembly> GetNancyOrFensaRixAssemblies() =>
             AppDomain.CurrentDomain.GetAssemblies().Where(NancyOrFensaRixAssembly).ToList();
 
         private static bool NancyOrFensaRixAssembly(Assembly assembly)

@@ -86,8 +86,8 @@ namespace FensaRix.Infrastructure.Services.LoyaltyDataCalculator
         private static IEnumerable<IOrderProductItem> GetNotDeletedOrderProductItems(IEnumerable<IOrderRootItem> orderProductItems)
             => orderProductItems.Where(x => !x.Deleted).OfType<IOrderProductItem>().ToList();
 
-        private static IEnumerable<IOrderModifierItem> GetNotDeletedOrderModifierItems(IEnumerable<IOrderProductItem> orderModifierItems)
-            => orderModifierItems.SelectMany(x => x.AssignedModifiers.Where(e => !e.Deleted)).ToList();
+        private static IEnumerable<IOrderModifierItem> GetNotDeletedOrderModifierItems(IEnumerable<IOrderProductItem> orderProductItems)
+            => orderProductItems.SelectMany(x => x.AssignedModifiers.Where(e => !e.Deleted)).ToList();
 
         public IEnumerable<(Organization organization, List<OrderItemEntity> itemsForOrganization)> SplitOrderItemsByOrganizations(
             IEnumerable<IOrderProductItem> orderProductItems, IEnumerable<IOrderModifierItem> orderModifierItems)
@@ -121,7 +121,7 @@ namespace FensaRix.Infrastructure.Services.LoyaltyDataCalculator
 
         public static decimal GetMaxBonus(decimal currentBonusesTotalSum, decimal bonusesBalance, decimal sumToAdd)
         {
-            var totalMaxBonusesAmount = currentBonusesTotalSum += sumToAdd;
+            var totalMaxBonusesAmount = currentBonusesTotalSum + sumToAdd;
             return totalMaxBonusesAmount <= bonusesBalance
                 ? sumToAdd
                 : Math.Max(decimal.Zero, sumToAdd - totalMaxBonusesAmount + bonusesBalance);

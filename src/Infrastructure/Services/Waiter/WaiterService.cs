@@ -213,10 +213,10 @@ namespace FensaRix.Infrastructure.Services.Waiter
   {
    decimal maxPayment;
 
-   var bonusesPaymentLimit = new PaymentSumByOrganization(pluginOrder.GetFrontOrder()).Get(out var organization);
+   var bonusesPaymentLimit = new PaymentSumByOrganization(pluginOrder.GetFrontOrder()).Get(out var organizationName);
    maxPayment = bonusesPaymentLimit ?? default;
 
-   _logger.LogInformation($"Organization: {organization}. BonusesED: {maxPayment}");
+   _logger.LogInformation($"Organization: {organizationName}. BonusesED: {maxPayment}");
 
    var maxPaymentWithCertificate = loyalty.Balance.Deposit.Limit;
    return (maxPayment, maxPaymentWithCertificate);

@@ -50,8 +50,8 @@ namespace FensaRix.SelfHosting.WebApi.Controllers
         [HttpGet]
         public async Task<IHttpActionResult> GetPaymentLimits(Guid orderId)
         {
-            (decimal min, decimal max) = await _waiterService.GetPaymentLimits(orderId).ConfigureAwait(false);
-            return Ok(new PaymentLimits(min, max));
+            (decimal maxPayment, decimal maxPaymentWithCertificate) = await _waiterService.GetPaymentLimits(orderId).ConfigureAwait(false);
+            return Ok(new PaymentLimits(maxPayment, maxPaymentWithCertificate));
         }
     }
 }
