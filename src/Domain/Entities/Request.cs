@@ -91,7 +91,7 @@ public record Request(string ApiRoute, HttpMethod Method)
 
         var queryParameters = QueryParameters != string.Empty ? "?" + QueryParameters : QueryParameters;
 
-        return Configuration.FensaRixApiAddress + "/api/iiko/v3/" + ApiRoute + "/" + fensaRixToken + queryParameters;
+        return Configuration.FensaRixApiAddress + "/api/iiko/" + ApiVersion + "/" + ApiRoute + "/" + fensaRixToken + queryParameters;
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ namespace FensaRix.Infrastructure.Services.PaymentItems
         {
             _fensaRixRepository.GetGuestInfoAndDiscountWithUpdates(pluginOrder).GetAwaiter().GetResult();
             var client = pluginOrder.Client;
-            if (client?.Loyalty is not { DiscountType: DiscountType.External, DiscountSum: > 0 })
+            if (client?.Loyalty is not { DiscountType: DiscountType.BonusDiscount, DiscountSum: > 0 })
             {
                 return;
             }

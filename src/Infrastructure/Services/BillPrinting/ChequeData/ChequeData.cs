@@ -124,12 +124,12 @@ public class ChequeDataService : IChequeDataService
 
         var discountsByOrganizations = loyaltyData.ToDictionary(
             x => x.Key, 
-            x => x.Value.Item2.RoundByConfigValue()
+            x => x.Value.discount.RoundByConfigValue()
         );
         
         var bonusesSumByOrganizations = loyaltyData.ToDictionary(
             x => x.Key, 
-            x => x.Value.Item1.RoundByConfigValue()
+            x => x.Value.bonuses.RoundByConfigValue()
         );
         
         var discountSum = CalculateDiscountSum(client.Loyalty);
@@ -206,7 +206,7 @@ public class ChequeDataService : IChequeDataService
 
     private static decimal CalculateDiscountSum(Loyalty clientLoyalty)
     {
-        if (clientLoyalty.DiscountType == DiscountType.Internal)
+        if (clientLoyalty.DiscountType == DiscountType.LoyaltyDiscount)
         {
             return decimal.Zero;
         }
