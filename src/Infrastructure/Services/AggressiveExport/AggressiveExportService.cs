@@ -27,7 +27,7 @@ namespace FensaRix.Infrastructure.Services.AggressiveExport
         private IClientService _clientService;
 
         private readonly TimeSpan _delayTime;
-        private readonly string _cachePath;
+        private readonly string _warningsPath;
         private readonly ILogger<AggressiveExportService> _logger;
 
         private const int _maxResponseClients = 100;
@@ -39,7 +39,7 @@ namespace FensaRix.Infrastructure.Services.AggressiveExport
             _clientService = clientService;
 
             _delayTime = TimeSpan.FromSeconds(5);
-            _cachePath = Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "warnings.txt");
+            _warningsPath = Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "warnings.txt");
             _logger = LogHost.GetLogger<AggressiveExportService>();
         }
 
@@ -83,7 +83,7 @@ namespace FensaRix.Infrastructure.Services.AggressiveExport
 
                 if (clients.Count > 1)
                 {
-                    WriteInCache("Several clients found with same phone number: " + clientInfo.Phone);
+                    WriteWarning("Several clients found with same phone number: " + clientInfo.Phone);
                     return;
                 }
 
@@ -99,14 +99,14 @@ namespace FensaRix.Infrastructure.Services.AggressiveExport
             catch (Exception exception)
             {
                 _logger.LogError(exception.Message);
-                WriteInCache("Failed to create/update guest (" + exception.Message + "). FensaRix guest:\n" + 
+                WriteWarning("Failed to create/update guest (" + exception.Message + "). FensaRix guest:\n" + 
                              JToken.Parse(JsonConvert.SerializeObject(clientInfo)).ToString(Formatting.Indented));
             }
         }
 
-        private void WriteInCache(string text)
+        private void WriteWarning(string text)
         {
-            File.AppendAllText(_cachePath, text + "\n");
+            File.AppendAllText(_warningsPath, text + "\n");
         }
 
         private void UpdateGuestInfo(IClient brdClient, IClientInfo fensaRixClient)
