@@ -102,6 +102,11 @@ public class StartJobTests
         var loyalty = Send(HttpMethod.Get, api + "loyalty");
         var limits = Send(HttpMethod.Get, api + "paymentLimits");
         var checkout = Send(HttpMethod.Delete, api + "checkin", Json("{\"WaiterPin\": \"2222\"}"));
+        var discounts = order.DiscountItems.Length;
+        var textCheckin = Send(HttpMethod.Post, api + "checkin", new StringContent("token-1001"));
+        // A guest without discount after one with it.
+        var secondCheckin = Send(HttpMethod.Post, api + "checkin", Json("{\"Value\": \"token-1001\"}"));
+        var secondCheckout = Send(HttpMethod.Delete, api + "checkin", Json("{\"WaiterPin\": \"2222\"}"));
         front.Quit();
 
         Assert.Equal(HttpStatusCode.NoContent, ping.Status);
@@ -110,8 +115,11 @@ public class StartJobTests
         Assert.Equal(200m, (decimal)JObject.Parse(loyalty.Body)["wallets"][0]["balance"]);
         Assert.Equal(310m, (decimal)JObject.Parse(limits.Body)["maxPayment"]);
         Assert.Equal(HttpStatusCode.NoContent, checkout.Status);
+        Assert.Equal(0, discounts);
+        Assert.Equal(HttpStatusCode.UnsupportedMediaType, textCheckin.Status);
+        Assert.Equal(HttpStatusCode.NoContent, secondCheckin.Status);
+        Assert.Equal(HttpStatusCode.NoContent, secondCheckout.Status);
         Assert.Empty(order.Customers);
-        Assert.Empty(order.DiscountItems);
         Assert.Contains($"POST /orders/{order.Id}/checkin. CorrelationId", front.Log);
         Assert.Contains("\"Value\": \"token-1002\"", front.Log);
         Assert.Contains("Response 204 NoContent. CorrelationId", front.Log);

@@ -32,9 +32,16 @@ public class RequestLoggingMiddleware : OwinMiddleware
 	{
 		using StreamReader streamReader = new StreamReader(request.Body);
 		string text = await streamReader.ReadToEndAsync().ConfigureAwait(continueOnCapturedContext: false);
-		text = ((!string.IsNullOrEmpty(text)) ? JToken.Parse(text).ToString(Formatting.Indented) : "{}");
-		_logger.LogInformation("{HttpMethod} {PathAndQuery}. CorrelationId {CorrelationId}\n{Body}", request.Method, request.Uri.PathAndQuery, correlationId, text);
 		request.Body = new MemoryStream(Encoding.UTF8.GetBytes(text));
+		try
+		{
+			text = ((!string.IsNullOrEmpty(text)) ? JToken.Parse(text).ToString(Formatting.Indented) : "{}");
+		}
+		catch (JsonReaderException)
+		{
+			// Not JSON, such as form data: logged as it came.
+		}
+		_logger.LogInformation("{HttpMethod} {PathAndQuery}. CorrelationId {CorrelationId}\n{Body}", request.Method, request.Uri.PathAndQuery, correlationId, text);
 	}
 
 	private void LogResponse(IOwinResponse response, Guid correlationId)

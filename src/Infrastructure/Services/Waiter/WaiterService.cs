@@ -144,9 +144,10 @@ namespace FensaRix.Infrastructure.Services.Waiter
    if (discountId != Guid.Empty)
    {
     var order = _operationService.GetOrderById(orderId);
-    var discountToRemove = order.Discounts.First(x => x.DiscountType.Id == discountId);
+    var discountToRemove = order.Discounts.FirstOrDefault(x => x.DiscountType.Id == discountId);
 
-    _operationService.DeleteDiscount(discountToRemove, order, _operationService.AuthenticateByPin(waiterPin));
+    if (discountToRemove != null)
+     _operationService.DeleteDiscount(discountToRemove, order, _operationService.AuthenticateByPin(waiterPin));
    }
   }
 
