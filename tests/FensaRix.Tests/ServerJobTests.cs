@@ -221,18 +221,22 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void Plugin_orders_are_saved_every_5_seconds_and_loaded_at_start_for_orders_the_front_still_has()
+    public void Plugin_orders_are_saved_every_5_seconds_and_at_quit_and_loaded_at_start_for_orders_the_front_still_has()
     {
         using var front = new Front();
         front.Run("order new", "order add 1 1 2", "order guest 1 1001", "payscreen 1", "pay 1 \"Gift FensaRix\"", "number 5001", "0",
-            "wait 6");
+            "wait 6", "order new", "order add 2 1 1", "order guest 2 1001", "payscreen 2");
         var order = front.Host.Till.FindOrder(1).Id;
+        var lastOrder = front.Host.Till.FindOrder(2).Id;
         // The till restarts: the plugin's in-memory cache is gone, only FensaRix.db is left.
         ((ConcurrentDictionary<Guid, Domain.Entities.Order.IPluginOrder>)typeof(OrderCacheService)
             .GetProperty("CachedOrders", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         Domain.Entities.Order.IPluginOrder loaded = null;
+        var lastLoaded = false;
 
-        front.Run((Action)(() => Get<IOrderCacheService>().TryGetOrder(order, out loaded)));
+        front.Run((Action)(() => lastLoaded = Get<IOrderCacheService>().TryGetOrder(order, out loaded) && Get<IOrderCacheService>().TryGetOrder(lastOrder, out _)));
+
+        Assert.True(lastLoaded);
 
         Assert.Equal(1, loaded.Client.FensaRixId);
         Assert.Equal(5001, loaded.GiftCard.FensaRixId);

@@ -175,6 +175,7 @@ namespace FensaRix.Domain.Services.Orders
         public void Dispose()
         {
             _savePluginOrdersTimer.Dispose();
+            SavePluginOrders();
         }
     }
 }
