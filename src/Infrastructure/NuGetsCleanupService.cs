@@ -18,14 +18,16 @@ public class NuGetsCleanupService : IHostedService
 
 	public Task StartAsync(CancellationToken cancellationToken)
 	{
-		try
+		foreach (string rootDirectory in new[] { NuGetDefaultDirectory, NuGetEnvironmentDirectory })
 		{
-			DeleteFensaRixDirectory(NuGetDefaultDirectory);
-			DeleteFensaRixDirectory(NuGetEnvironmentDirectory);
-		}
-		catch (Exception exception)
-		{
-			_logger.LogError(exception, "Failed to clean up NuGets");
+			try
+			{
+				DeleteFensaRixDirectory(rootDirectory);
+			}
+			catch (Exception exception)
+			{
+				_logger.LogError(exception, "Failed to clean up NuGets");
+			}
 		}
 		return Task.CompletedTask;
 	}

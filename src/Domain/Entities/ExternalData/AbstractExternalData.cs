@@ -40,7 +40,7 @@ public abstract class AbstractExternalData<T>
 
     protected T RetrieveAndDeserialize(string keyPostfix = null)
     {
-        var externalData = PluginContext.Operations.TryGetOrderExternalDataByKey(GetOrder(), Key + keyPostfix);
+        var externalData = _operationService.TryGetOrderExternalDataByKey(GetOrder(), Key + keyPostfix);
             
         Logger.LogInformation($"Get ED with orderId: {_orderId}, key: {Key + keyPostfix}, external data: {externalData}");
             

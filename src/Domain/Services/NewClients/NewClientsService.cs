@@ -33,8 +33,7 @@ public class NewClientsService : INewClientsService
     /// <param name="stoppingToken"></param>
     public Task GetNewClientsRepeat(CancellationToken stoppingToken)
     {
-        _cancellationTokenSource = new CancellationTokenSource();
-        stoppingToken.Register(() => _cancellationTokenSource.Cancel());
+        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(stoppingToken);
         
         _getNewClientsTask = Task.Run(async () =>
         {
@@ -47,7 +46,7 @@ public class NewClientsService : INewClientsService
                     if (_configMonitor.CurrentValue.ClientsImportIntervalInMinutes < 1)
                         break;
                     
-                    await _fensaRixMediator.GetNewClients(stoppingToken).ConfigureAwait(false);
+                    await _fensaRixMediator.GetNewClients(_cancellationTokenSource.Token).ConfigureAwait(false);
                 }
                 catch (Exception e)
                 {

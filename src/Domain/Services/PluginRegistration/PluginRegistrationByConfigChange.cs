@@ -46,8 +46,8 @@ namespace FensaRix.Domain.Services.PluginRegistration
         {
             _logger.LogInformation("Start register new tokens");
             
-            SaveCurrentTokens(config);
             _registrationService.RegisterTokens().GetAwaiter().GetResult();
+            SaveCurrentTokens(config);
         }
 
         private void SaveCurrentTokens(Configuration config)

@@ -65,7 +65,8 @@ namespace FensaRix.Infrastructure.Configurations.Services
         {
             using var fileStream = File.OpenRead(PluginInfo.ConfigFilePath);
 
-            var hash = SHA1.Create().ComputeHash(fileStream);
+            using var sha1 = SHA1.Create();
+            var hash = sha1.ComputeHash(fileStream);
 
             var fileChanged = !_configFileHash.SequenceEqual(hash);
 

@@ -77,7 +77,7 @@ namespace FensaRix.Infrastructure.Services.InternetConnection
                 }
                 _logger.LogInformation($"Domain name '{hostName}' resolved.");
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not DomainResolveException)
             {
                 throw new DomainResolveException($"Domain name '{hostName}' could not be resolved.", ex);
             }

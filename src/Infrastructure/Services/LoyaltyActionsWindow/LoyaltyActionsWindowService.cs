@@ -20,11 +20,21 @@ namespace FensaRix.Infrastructure.Services.LoyaltyActionsWindow
             var guestInfoMessage = BuildGuestInfoMessage(client);
             var chosenAction = LoyaltyWindowAction.Save;
             var windowClosedEvent = new ManualResetEventSlim(false);
-            RunInStaThread(() => ShowLoyaltyActionsWindow(guestInfoMessage, availableActions, action =>
+            RunInStaThread(() =>
             {
-                chosenAction = action;
-                windowClosedEvent.Set();
-            }));
+                try
+                {
+                    ShowLoyaltyActionsWindow(guestInfoMessage, availableActions, action =>
+                    {
+                        chosenAction = action;
+                        windowClosedEvent.Set();
+                    });
+                }
+                finally
+                {
+                    windowClosedEvent.Set();
+                }
+            });
             
             windowClosedEvent.Wait();
 
