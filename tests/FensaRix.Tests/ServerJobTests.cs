@@ -234,7 +234,11 @@ public class ServerJobTests
         Domain.Entities.Order.IPluginOrder loaded = null;
         var lastLoaded = false;
 
-        front.Run((Action)(() => lastLoaded = Get<IOrderCacheService>().TryGetOrder(order, out loaded) && Get<IOrderCacheService>().TryGetOrder(lastOrder, out _)));
+        front.Run((Action)(() =>
+        {
+            Get<IOrderCacheService>().TryGetOrder(order, out loaded);
+            lastLoaded = Get<IOrderCacheService>().TryGetOrder(lastOrder, out _);
+        }));
 
         Assert.True(lastLoaded);
 
